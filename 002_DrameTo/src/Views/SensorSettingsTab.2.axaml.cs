@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace DrameTo.Views
+{
+    public partial class SensorSettingsTab : UserControl
+    {
+    }
+}
