@@ -10,7 +10,7 @@ namespace DrameTo
     internal class Program
     {
         // Initialize logger for the Main program entry point
-        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger Logger = LogManager.GetCurrentClassLogger();
 
         // Avalonia Initialization
         public static AppBuilder BuildAvaloniaApp()

@@ -17,6 +17,15 @@ namespace BeldaVo
         {
             SystemLogs = 0x4,
             AlarmLogs = 0x3,
+            ALL = -1,
+        }
+
+        /// <summary>
+        /// The status a driver call returns when it succeeds.
+        /// </summary>
+        public static class GeneralError
+        {
+            public const int NO_ERROR = 0;
         }
 
         /// <summary>

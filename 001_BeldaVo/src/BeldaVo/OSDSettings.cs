@@ -182,4 +182,33 @@ public class OSDSettings
         [JsonProperty("B")]
         public int B { get; set; }
     }
+
+    /// <summary>
+    /// OSD font sizes in pixels.
+    /// </summary>
+    public enum FontSize
+    {
+        Small = 16,
+        Medium = 32,
+        Large = 64
+    }
+
+    /// <summary>
+    /// OSD text alignment codes (AlignMode).
+    /// </summary>
+    public enum FontAlignment
+    {
+        Left = 0,
+        Right = 1
+    }
+
+    /// <summary>
+    /// What an OSD info item shows (its Type).
+    /// </summary>
+    public enum OSDInfoType
+    {
+        None = 0,
+        Time = 1,
+        Custom = 2
+    }
 }

@@ -671,6 +671,15 @@ namespace BeldaVo
         /// </summary>
         public class ImageEnhancementSettingsData
         {
+            /// <summary>
+            /// The WideDynamicSwitch codes.
+            /// </summary>
+            public enum WideDynamicSwitchStatus
+            {
+                Off = 0,
+                On = 1
+            }
+
             public ImageEnhancementSettingsData(Dictionary<int, int> paramDict)
             {
                 int value;

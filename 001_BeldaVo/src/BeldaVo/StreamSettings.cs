@@ -201,4 +201,24 @@ public partial class StreamSettings : ObservableObject
 
         #endregion //Methods
     }
+
+    /// <summary>
+    /// Frame rates the stream settings screen sets by name.
+    /// </summary>
+    public enum FpsInterval
+    {
+        Fps12 = 12,
+        Fps15 = 15,
+        Fps60 = 60
+    }
+
+    /// <summary>
+    /// I-frame intervals the stream settings screen sets by name; MJPEG has only 0.
+    /// </summary>
+    public enum IFrameInterval
+    {
+        IFrame0 = 0,
+        IFrame30 = 30,
+        IFrame60 = 60
+    }
 }

@@ -73,5 +73,19 @@ namespace BeldaVo
 
 
         }
+
+        /// <summary>
+        /// Day codes of the daylight saving start and end, Sunday first.
+        /// </summary>
+        public enum DayOfWeekEnum
+        {
+            Sunday = 0,
+            Monday,
+            Tuesday,
+            Wednesday,
+            Thursday,
+            Friday,
+            Saturday
+        }
     }
 }

@@ -311,5 +311,15 @@ namespace BeldaVo  // Keep a wrapper namespace for isolation purposes.
             [JsonProperty(PropertyName = "divisor")]
             public string Divisor { get; set; } = string.Empty;
         }
+
+        /// <summary>
+        /// The encoder_level codes of the capabilities: MJPEG lists 0, H.265 lists 2.
+        /// </summary>
+        public enum EncoderLevelDataType
+        {
+            BaselineLevel = 0,
+            MainLevel = 1,
+            HighLevel = 2
+        }
     }
 }

@@ -51,4 +51,13 @@ public class CVBSSettings
         JsonConvert.DeserializeObject<CVBSSettings>(json, CameraSettings.SerializerSettings) ?? 
         throw new JsonSerializationException("Failed to deserialize CVBSSettings.");
     #endregion
+
+    /// <summary>
+    /// The VideoSystemId codes.
+    /// </summary>
+    public enum VideoSystemEnum
+    {
+        NTSC = 0,
+        PAL = 1
+    }
 }

@@ -1,36 +1,70 @@
-using System;
-using System.Globalization;
+using Avalonia.Data;
 using Avalonia.Data.Converters;
-using DrameTo.Localization;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
 
 namespace DrameTo.Converters
 {
     /// <summary>
-    /// Converter to convert CVBS video system type string to display name
+    /// Maps code 0 to NTSC and 1 to PAL. Other codes give an empty string.
     /// </summary>
-    public class CVBSVideoSystemConverter : IMultiValueConverter
+    public class CVBSVideoSystemConverter : IValueConverter, IMultiValueConverter
     {
-        /// <summary>
-        /// values[0] is the analog standard string and values[1] a bool choosing Chinese text;
-        /// anything else yields "N/A".
-        /// </summary>
-        public object? Convert(System.Collections.Generic.IList<object?> values, Type targetType, object? parameter, CultureInfo culture)
+        public static CVBSVideoSystemConverter Instance { get; } = new CVBSVideoSystemConverter();
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (values.Count >= 2 && values[0] is string cvbsName && values[1] is bool isChinese)
+            if (value == null)
             {
-                // Matching ignores case, so "PAL" and "pal" both map to the 25fps label.
-                switch (cvbsName.ToLower())
-                {
-                    case "ntsc":
-                        return isChinese ? "NTSC制(30fps)" : "NTSC(30fps)";
-                    case "pal":
-                        return isChinese ? "PAL制(25fps)" : "PAL(25fps)";
-                    default:
-                        // Unrecognised standards pass through unchanged.
-                        return cvbsName; // 默认显示原始值
-                }
+                return null;
             }
-            return "N/A";
+            int? val = (int?)value;
+            if (val == 0)
+            {
+                return ConverterLocalization.L("Converter.DeviceSettingsConverters.NTSC");
+            }
+            else if (val == 1)
+            {
+                return ConverterLocalization.L("Converter.DeviceSettingsConverters.PAL");
+            }
+
+            return string.Empty;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+
+            string val = (string)value;
+            if (val == ConverterLocalization.L("Converter.DeviceSettingsConverters.NTSC"))
+            {
+                return 0;
+            }
+            else if (val == ConverterLocalization.L("Converter.DeviceSettingsConverters.PAL"))
+            {
+                return 1;
+            }
+
+            // Text that is not the current NTSC or PAL label returns -1.
+            return -1;
+        }
+
+        /// <summary>
+        /// The multi-binding form uses only the first value, so other bound values only trigger a
+        /// refresh.
+        /// </summary>
+        public object Convert(IList<object> values, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (values == null || values.Count == 0) return null;
+            return this.Convert(values[0], targetType, parameter, culture);
+        }
+
+        public object ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            return Avalonia.Data.BindingOperations.DoNothing;
         }
     }
 }

@@ -1,5 +1,4 @@
 using Avalonia.Data.Converters;
-using DrameTo.Localization;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,51 +6,83 @@ using System.Globalization;
 namespace DrameTo.Converters
 {
     /// <summary>
-    /// Also implements IMultiValueConverter so the view can add a binding on CurrentCulture. That
-    /// value is ignored, but its change makes the label re-render in the new language.
+    /// Maps day/night codes: 0 is Auto, 1 is Day, 2 is Night and 3 is Timing. Other codes give an
+    /// empty string.
     /// </summary>
     public class DayNightModeConverter : IValueConverter, IMultiValueConverter
     {
-        public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        public static DayNightModeConverter Instance { get; } = new DayNightModeConverter();
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is int intValue)
+            if (value == null)
             {
-                return intValue switch
-                {
-                    0 => LocalizationManager.Instance["Auto Day/Night"],
-                    1 => LocalizationManager.Instance["Always Color"],
-                    2 => LocalizationManager.Instance["Always B/W"],
-                    3 => LocalizationManager.Instance["Scheduled Day/Night"],
-                    _ => LocalizationManager.Instance["Unknown"]
-                };
+                return null;
             }
-            return LocalizationManager.Instance["Unknown"];
+            int? val = (int?)value;
+            if (val == 0)
+            {
+                return ConverterLocalization.L("Common.Label.Auto");
+            }
+            else if (val == 1)
+            {
+                return ConverterLocalization.L("Converter.SensorSettingsConverters.DAY_MODE");
+            }
+            else if (val == 2)
+            {
+                return ConverterLocalization.L("Converter.SensorSettingsConverters.NIGHT_MODE");
+            }
+            else if (val == 3)
+            {
+                return ConverterLocalization.L("Converter.SensorSettingsConverters.TIMING");
+            }
+
+            return string.Empty;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value == null)
+            {
+                return null;
+            }
+
+            string val = (string)value;
+            // Each label must stay distinct in every language, or the first match wins and the
+            // wrong code is written back.
+            if (val == ConverterLocalization.L("Common.Label.Auto"))
+            {
+                return 0;
+            }
+            else if (val == ConverterLocalization.L("Converter.SensorSettingsConverters.DAY_MODE"))
+            {
+                return 1;
+            }
+            else if (val == ConverterLocalization.L("Converter.SensorSettingsConverters.NIGHT_MODE"))
+            {
+                return 2;
+            }
+            else if (val == ConverterLocalization.L("Converter.SensorSettingsConverters.TIMING"))
+            {
+                return 3;
+            }
+
+            // Unmatched text returns -1, which Convert shows as an empty string.
+            return -1;
         }
 
         /// <summary>
-        /// Only the first value is read. An empty list converts as null and shows "Unknown".
+        /// The multi-binding form uses only the first value, so other bound values only trigger a
+        /// refresh.
         /// </summary>
-        public object? Convert(IList<object?> values, Type targetType, object? parameter, CultureInfo culture)
+        public object Convert(IList<object> values, Type targetType, object parameter, CultureInfo culture)
         {
-            return Convert(values.Count > 0 ? values[0] : null, targetType, parameter, culture);
+            if (values == null || values.Count == 0) return null;
+            return this.Convert(values[0], targetType, parameter, culture);
         }
 
-        public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        public object ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
-            var displayText = (string?)value;
-
-            // Checks run in order, so if two labels translate to the same text, the earlier code
-            // wins.
-            if (displayText == LocalizationManager.Instance["Auto Day/Night"])
-                return 0;
-            if (displayText == LocalizationManager.Instance["Always Color"])
-                return 1;
-            if (displayText == LocalizationManager.Instance["Always B/W"])
-                return 2;
-            if (displayText == LocalizationManager.Instance["Scheduled Day/Night"])
-                return 3;
-            // Any other text selects auto day/night (0).
-            return 0;
+            return Avalonia.Data.BindingOperations.DoNothing;
         }
     }
 }

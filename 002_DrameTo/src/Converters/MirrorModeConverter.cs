@@ -1,57 +1,63 @@
-using Avalonia.Data.Converters;
-using DrameTo.Localization;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
 
-namespace DrameTo.Converters
-{
-    /// <summary>
-    /// Four orientations, from 0 for normal to 3 for 180° rotation. The degree sign is part of the
-    /// lookup key.
-    /// </summary>
-    public class MirrorModeConverter : IValueConverter, IMultiValueConverter
+namespace DrameTo.Converters;
+
+/// <summary>
+/// Mirror codes: 0 is normal, 1 is horizontal, 2 is vertical and 3 is both horizontal and vertical.
+/// </summary>
+public class MirrorModeConverter : IValueConverter, IMultiValueConverter
     {
-        public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        public static MirrorModeConverter Instance { get; } = new MirrorModeConverter();
+
+        // 데이터 값범위 정보로 이름 값은 얻는데 사용
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is int intValue)
-            {
-                return intValue switch
-                {
-                    0 => LocalizationManager.Instance["Normal"],
-                    1 => LocalizationManager.Instance["Horizontal Mirror"],
-                    2 => LocalizationManager.Instance["Vertical Flip"],
-                    3 => LocalizationManager.Instance["180° Rotation"],
-                    _ => LocalizationManager.Instance["Unknown"]
-                };
-            }
-            return LocalizationManager.Instance["Unknown"];
+            if (value == null) return null!;
+
+            int? dataValue = (int?)value;
+
+            if (dataValue == 0) return ConverterLocalization.L("Converter.SensorSettingsConverters.NORMAL");
+            else if (dataValue == 1) return ConverterLocalization.L("Converter.SensorSettingsConverters.HORIZONTAL");
+            else if (dataValue == 2) return ConverterLocalization.L("Converter.SensorSettingsConverters.VERTICAL");
+            else if (dataValue == 3) return ConverterLocalization.L("Converter.SensorSettingsConverters.HORIZONTAL_VERTICAL");
+
+            // Codes outside 0 to 3 show as an empty string, which converts back to -1.
+            return string.Empty;
         }
 
-        /// <summary>
-        /// Values after the first, such as the culture binding, are ignored. With no values the
-        /// result is "Unknown".
-        /// </summary>
-        public object? Convert(IList<object?> values, Type targetType, object? parameter, CultureInfo culture)
+        // 이름 값으로 데이터 값범위 정보값을 얻는데 사용
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return Convert(values.Count > 0 ? values[0] : null, targetType, parameter, culture);
+            if (value == null) return null!;
+
+            // The cast throws if the value handed back is not a string.
+            string dataName = (string)value;
+            if (dataName == ConverterLocalization.L("Converter.SensorSettingsConverters.NORMAL")) return 0;
+            else if (dataName == ConverterLocalization.L("Converter.SensorSettingsConverters.HORIZONTAL")) return 1;
+            else if (dataName == ConverterLocalization.L("Converter.SensorSettingsConverters.VERTICAL")) return 2;
+            else if (dataName == ConverterLocalization.L("Converter.SensorSettingsConverters.HORIZONTAL_VERTICAL")) return 3;
+
+            return -1;
         }
 
-        public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        // MirrorModeConverter.Instance 인스턴스가 가지고 있는 Convert(값이 1개) 메소드를 IMultiValueConverter 인터페이스의 Convert(값이 여러개) 메소드에
+        // 호출해서 그 결과를 반환하는 방식으로 구현한다.
+        public object Convert(IList<object?> values, Type targetType, object parameter, CultureInfo culture)
         {
-            var displayText = (string?)value;
+            if (values == null || values.Count == 0) return null!;
 
-            // Comparison is ordinal and case-sensitive against the current language only.
-            if (displayText == LocalizationManager.Instance["Normal"])
-                return 0;
-            if (displayText == LocalizationManager.Instance["Horizontal Mirror"])
-                return 1;
-            if (displayText == LocalizationManager.Instance["Vertical Flip"])
-                return 2;
-            if (displayText == LocalizationManager.Instance["180° Rotation"])
-                return 3;
-            // Anything unmatched maps back to normal (0).
-            return 0;
+            // Only the first bound value is used; any extra values in the multi-binding are
+            // ignored.
+            return Convert(values[0], targetType, parameter, culture);
+        }
+
+        // 여러 값의 역변환은 지원하지 않는다.
+        public object ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            return BindingOperations.DoNothing; // 바인딩 원본 값을 변경하지 않도록 한다.
         }
     }
-}

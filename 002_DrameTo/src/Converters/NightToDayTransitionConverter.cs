@@ -1,46 +1,57 @@
-using Avalonia.Data.Converters;
-using DrameTo.Localization;
 using System;
 using System.Globalization;
+using Avalonia.Data.Converters;
 
-namespace DrameTo.Converters
-{
-    /// <summary>
-    /// Same codes and labels as DayToNightTransitionConverter. Keep the two in step when adding a
-    /// level.
-    /// </summary>
-    public class NightToDayTransitionConverter : IValueConverter
+namespace DrameTo.Converters;
+
+/// <summary>
+/// Keeps a colour-correction table value below the maximum passed as the converter parameter; the
+/// same clamp is applied in both directions.
+/// </summary>
+public class NightToDayTransitionConverter : IValueConverter
     {
-        public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        public static NightToDayTransitionConverter Instance { get; } = new NightToDayTransitionConverter();
+
+        // ColorCorrection 탭 -> CC Table 값 -> NightToDayTransitionStep 값
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is int intValue)
+            if (value == null || parameter == null) return null!;
+
+            int? dataValue = (int?)value;
+            // The parameter must be boxed as an int; a string parameter from markup would make the
+            // cast throw.
+            int? maxValue = (int?)parameter;
+
+            // Max 값 범위안에 세팅한다.
+            if (dataValue < maxValue)
             {
-                return intValue switch
-                {
-                    0 => LocalizationManager.Instance["Low Sensitivity"],
-                    1 => LocalizationManager.Instance["Medium Sensitivity"],
-                    2 => LocalizationManager.Instance["High Sensitivity"],
-                    _ => LocalizationManager.Instance["Unknown"]
-                };
+                return dataValue;
             }
-            return LocalizationManager.Instance["Unknown"];
+            else
+            {
+                // Values at or above the maximum become maximum - 1, so with a maximum of 8, both
+                // 8 and 12 become 7. Values below the maximum, including negatives, pass through
+                // unchanged.
+                return maxValue! - 1;
+            }
         }
 
-        /// <summary>
-        /// Text matching no current label, "Unknown" included, becomes 1 rather than the 0 used by
-        /// the mode converters.
-        /// </summary>
-        public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        // ColorCorrection 탭 -> NightToDayTransitionStep 값 -> CC Table 값
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var displayText = (string?)value;
+            if (value == null || parameter == null) return null!;
 
-            if (displayText == LocalizationManager.Instance["Low Sensitivity"])
-                return 0;
-            if (displayText == LocalizationManager.Instance["Medium Sensitivity"])
-                return 1;
-            if (displayText == LocalizationManager.Instance["High Sensitivity"])
-                return 2;
-            return 1; // Default to Medium Sensitivity
+            int? dataValue = (int?)value;
+            int? maxValue = (int?)parameter;
+
+            // Max 값 범위안에 세팅한다.
+            if (dataValue < maxValue)
+            {
+                return dataValue;
+            }
+            else
+            {
+                return maxValue! - 1;
+            }
         }
     }
-}

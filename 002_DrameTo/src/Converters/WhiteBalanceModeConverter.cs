@@ -1,50 +1,119 @@
-using Avalonia.Data.Converters;
-using DrameTo.Localization;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using Avalonia.Data;
+using Avalonia.Data.Converters;
 
-namespace DrameTo.Converters
+namespace DrameTo.Converters;
+
+/// <summary>
+/// Maps white-balance mode codes 0-4 and 9 to translated labels and back. Any other code has no
+/// label, and any unknown label maps back to -1.
+/// </summary>
+public class WhiteBalanceModeConverter : IValueConverter, IMultiValueConverter
 {
-    /// <summary>
-    /// Auto is 0 and manual is 1. ConvertBack must mirror these pairs, or a new code will display
-    /// but save back as 0.
-    /// </summary>
-    public class WhiteBalanceModeConverter : IValueConverter, IMultiValueConverter
+    public object? Convert(
+        object? value,
+        Type targetType,
+        object? parameter,
+        CultureInfo culture
+    )
     {
-        public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        if (value == null)
         {
-            if (value is int intValue)
-            {
-                return intValue switch
-                {
-                    0 => LocalizationManager.Instance["Auto"],
-                    1 => LocalizationManager.Instance["Manual"],
-                    _ => LocalizationManager.Instance["Unknown"]
-                };
-            }
-            return LocalizationManager.Instance["Unknown"];
+            return null;
         }
 
-        /// <summary>
-        /// The culture value in the second slot is never read. Its change alone re-runs the
-        /// conversion.
-        /// </summary>
-        public object? Convert(IList<object?> values, Type targetType, object? parameter, CultureInfo culture)
+        // A value that is not an int throws InvalidCastException here instead of falling through
+        // to the empty-string default.
+        int? input = (int?)value;
+
+        // Codes 5 to 8 are not mapped, so code 9 (manual) is the only gap-crossing entry. Codes 5
+        // to 8 show as an empty label.
+        return input switch
         {
-            return Convert(values.Count > 0 ? values[0] : null, targetType, parameter, culture);
+            0 => ConverterLocalization.L("Common.Label.Auto"),
+            1 => ConverterLocalization.L("Converter.SensorSettingsConverters.TUNGSTEN"),
+            2 => ConverterLocalization.L("Converter.SensorSettingsConverters.FLUORESCENT"),
+            3 => ConverterLocalization.L("Converter.SensorSettingsConverters.DAYLIGHT"),
+            4 => ConverterLocalization.L("Converter.SensorSettingsConverters.SHADOW"),
+            9 => ConverterLocalization.L("Common.Label.Manual"),
+            _ => (string?)string.Empty,
+        };
+    }
+
+    public object? ConvertBack(
+        object? value,
+        Type targetType,
+        object? parameter,
+        CultureInfo culture
+    )
+    {
+        if (value == null)
+        {
+            return null;
         }
+        // Labels are compared with the current translations, so a label produced under a different
+        // language maps back to -1.
+        string input = (string?)value ?? "";
 
-        public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        if (input == ConverterLocalization.L("Common.Label.Auto"))
         {
-            var displayText = (string?)value;
-
-            if (displayText == LocalizationManager.Instance["Auto"])
-                return 0;
-            if (displayText == LocalizationManager.Instance["Manual"])
-                return 1;
-            // Text from another language, or "Unknown", returns auto (0).
             return 0;
         }
+        else if (input == ConverterLocalization.L("Converter.SensorSettingsConverters.TUNGSTEN"))
+        {
+            return 1;
+        }
+        else if (input == ConverterLocalization.L("Converter.SensorSettingsConverters.FLUORESCENT"))
+        {
+            return 2;
+        }
+        else if (input == ConverterLocalization.L("Converter.SensorSettingsConverters.DAYLIGHT"))
+        {
+            return 3;
+        }
+        else if (input == ConverterLocalization.L("Converter.SensorSettingsConverters.SHADOW"))
+        {
+            return 4;
+        }
+        else if (input == ConverterLocalization.L("Common.Label.Manual"))
+        {
+            return 9;
+        }
+        else
+        {
+            return -1;
+        }
     }
+
+    public object? Convert(
+        IList<object?>? values,
+        Type targetType,
+        object? parameter,
+        CultureInfo culture
+    )
+    {
+        if (values is null || values.Count == 0)
+        {
+            return null;
+        }
+
+        // Only the first binding value is used. Any extra values are ignored.
+        int? input = (int?)values[0];
+        return Convert(input, targetType, parameter, culture);
+    }
+
+    public object? ConvertBack(
+        object? value,
+        Type[] targetTypes,
+        object? parameter,
+        CultureInfo culture
+    )
+    {
+        // Multi-binding writes back nothing, so the sources keep their values.
+        return BindingOperations.DoNothing;
+    }
+
+    public static WhiteBalanceModeConverter Instance { get; } = new WhiteBalanceModeConverter();
 }

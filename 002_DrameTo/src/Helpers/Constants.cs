@@ -57,6 +57,27 @@ namespace DrameTo.Helpers
         }
 
         /// <summary>
+        /// The rated frame rate of the NTSC video system.
+        /// </summary>
+        public const int FPS_NTSC = 30;
+
+        /// <summary>
+        /// The rated frame rate of the PAL video system.
+        /// </summary>
+        public const int FPS_PAL = 25;
+
+        /// <summary>
+        /// Timeouts of camera actions that restart the camera.
+        /// </summary>
+        public static class Timeout
+        {
+            public static class Milliseconds
+            {
+                public const int Timeout70S = 70000;
+            }
+        }
+
+        /// <summary>
         /// The hisilicon type id
         /// </summary>
         private const string DalsanixHisiCodeValue = "0804";

@@ -36,4 +36,24 @@ namespace DrameTo.LiveView
         /// </summary>
         public int StreamID { get; set; }
     }
+
+    /// <summary>
+    /// States of the RTSP client, from Disconnected through Connecting to Connected.
+    /// </summary>
+    public enum RTSPClientStates
+    {
+        Disconnected = 0,
+        Connecting,
+        Connected
+    }
+
+    /// <summary>
+    /// The codec of the stream, which selects the depay, parse and decode elements.
+    /// </summary>
+    public enum RTSPPipelineType
+    {
+        H264,
+        H265,
+        MJPEG
+    }
 }

@@ -1,3 +1,4 @@
+using static BeldaVo.NetworkSettings;
 using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.ComponentModel.DataAnnotations;

@@ -71,7 +71,7 @@ internal static class UpdateCheckService
 
             // The prompt is shown on the main view, or on the login window if the main view is
             // missing. With neither window, the throw is caught below and only logged.
-            var ownerWindow = App.WindowManager.MainView ?? App.WindowManager.LoginWindow
+            var ownerWindow = (Window?)App.WindowManager.MainView ?? App.WindowManager.LoginWindow
                               ?? throw new InvalidOperationException("No window available for update prompt.");
 
             await Views.MessageBox.ShowWithLink(

@@ -15,7 +15,7 @@ using DrameTo.Validation;
 using DrameTo.Views;
 using NLog;
 using BeldaVo;
-using BeldaVo.UserPrivilegeSettings;
+using static BeldaVo.UserPrivilegeSettings;
 using User = BeldaVo.UserPrivilegeSettings.User;
 using PrivilegeInfo = BeldaVo.UserPrivilegeSettings.PrivilegeInfo;
 
@@ -129,7 +129,7 @@ namespace DrameTo.ViewModels
                 // If the password pair fails this check, nothing is sent to the camera and the
                 // window stays open. Input problems raised as UserInputException are shown by the
                 // first catch below.
-                if (App.ModelServices.IsPasswordEntryValid(password: Password, confirmPassword: ConfirmPassword))
+                if (App.ModelServices.IsPasswordEntryValid(newPassword: Password, confirmNewPassword: ConfirmPassword, currentPassword: null))
                 {
                     // Collect the privileges granted to the new user
                     var tempPrivilegeList = new List<PrivilegeInfo>();
@@ -155,14 +155,14 @@ namespace DrameTo.ViewModels
 
                     // Save the settings
                     var newUser = new User(
-                        UserName: Username,
-                        Password: Password,
-                        PrivilegeLevel: privilegeLevelKey,
-                        VideoSourcesCount: 0,
-                        StreamsCount: 0,
-                        SensorsCount: 0,
-                        Description: Description,
-                        PrivilegeList: tempPrivilegeList);
+                        uname: Username,
+                        password: Password,
+                        privilegeLevel: privilegeLevelKey,
+                        lockFlag: 0,
+                        lockTime: 0,
+                        multiLoginFlag: 0,
+                        desc: Description,
+                        privilegeList: tempPrivilegeList);
 
                     // The camera call runs off the UI thread so the dialog stays responsive. Only
                     // a return value of 0 counts as success; any other value leaves the window

@@ -9,7 +9,6 @@ using DrameTo.Resources;
 using DrameTo.Validation;
 using DrameTo.Views;
 using BraneTia;
-using BraneTia.Utilities;
 using NLog;
 using BeldaVo;
 using System;
@@ -1525,7 +1524,7 @@ namespace DrameTo.ViewModels
 
             bool settingsChanged;
 
-            Window? parent = App.WindowManager.SettingsManagementWindow ?? App.WindowManager.MainView;
+            Window? parent = (Window?)App.WindowManager.SettingsManagementWindow ?? App.WindowManager.MainView;
 
             // All six network fields are compared against the current settings, and only entry 0
             // of Data is used. NetworkSettings must already have been fetched, or the comparison
@@ -1633,7 +1632,7 @@ namespace DrameTo.ViewModels
             log.Debug("Importing CVBS system settings...");
             bool success = true;
 
-            Window? parent = App.WindowManager.SettingsManagementWindow ?? App.WindowManager.MainView;
+            Window? parent = (Window?)App.WindowManager.SettingsManagementWindow ?? App.WindowManager.MainView;
 
             // If the video system and frequency both match the current CVBS settings, no restart
             // is done. CvbsSettings must have been fetched, or this line throws.

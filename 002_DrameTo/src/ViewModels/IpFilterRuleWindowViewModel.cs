@@ -1,3 +1,4 @@
+using static BeldaVo.NetworkSettings;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Text.RegularExpressions;
@@ -32,12 +33,13 @@ namespace DrameTo.ViewModels
         }
 
         /// <summary>
-        /// Creates a new rule that will be added to the given settings. IsWhiteList stays false
-        /// here, so without the edit constructor a new rule always goes into Black_List.
+        /// Creates a new rule that will be added to the given settings, in the list the main
+        /// window's network services tab shows (as in the edit constructor).
         /// </summary>
         public IpFilterRuleWindowViewModel(IpFilterSettings settings)
         {
             Settings = settings;
+            IsWhiteList = ((MainWindowViewModel)App.WindowManager.MainView!.DataContext!).NetworkServicesTabVm.IsWhiteListRuleType;
             IsNewRule = true;
             StartIp = string.Empty;
             EndIp = string.Empty;

@@ -128,7 +128,7 @@ namespace DrameTo.ViewModels
                 return;
             }
 
-            Window dialogOwner = App.WindowManager.LiveView ?? mainWindow;
+            Window dialogOwner = (Window?)App.WindowManager.LiveView ?? mainWindow;
             await mainWindowViewModel.TriggerSettingsTabVm.TriggerSelfCleanFromLiveView(dialogOwner);
         }
 

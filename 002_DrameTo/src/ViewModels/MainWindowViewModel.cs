@@ -12,8 +12,8 @@ using GLib;
 using Newtonsoft.Json;
 using NLog;
 using BeldaVo;
-using BeldaVo.StreamSettings;
-using BeldaVo.UserPrivilegeSettings;
+using static BeldaVo.StreamSettings;
+using static BeldaVo.UserPrivilegeSettings;
 
 namespace DrameTo.ViewModels;
 

@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using DrameTo.Helpers;
 using DrameTo.Models;
 using DrameTo.Views;
 using NLog;
@@ -128,7 +129,7 @@ namespace DrameTo.ViewModels
             var parent = ResolveParentWindow(btn);
             // The timeout is set before the confirmation dialog, so it is changed even if the user
             // declines. TYPE1 cameras get 70 s (70000 ms); all others get 90 s.
-            App.ModelServices.TIMEOUTERRORMS = (App.ModelServices.CameraType.Id == CameraType.TYPE1) ? 70000 : 90000;
+            App.ModelServices.TIMEOUTERRORMS = (App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Hisilicon) ? 70000 : 90000;
             var message = L("ViewModel.MaintenanceTabViewModel.Message.FactoryResetWarning");
             var response = await Views.MessageBox.Show(parent, message, L("ViewModel.MaintenanceTabViewModel.Title.FactoryResetWarning"), MessageBoxButtons.YesNo);
             // Any answer other than Yes, including closing the dialog, cancels the reset before
@@ -209,7 +210,7 @@ namespace DrameTo.ViewModels
             var parent = ResolveParentWindow(btn);
             // The install-and-reboot window is longer than for a plain restart: 150 s for TYPE1
             // and 330 s (5.5 min) for other types. It is set before any dialog appears.
-            App.ModelServices.TIMEOUTERRORMS = (App.ModelServices.CameraType.Id == CameraType.TYPE1) ? 150000 : 330000;
+            App.ModelServices.TIMEOUTERRORMS = (App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Hisilicon) ? 150000 : 330000;
             // These two flags carry the outcome into finally, where they decide the state of the
             // login button.
             bool uploadSuccessful = false;
@@ -255,13 +256,13 @@ namespace DrameTo.ViewModels
                             // Cameras that are not TYPE1 wait an extra 30000 ms (30 s) before the
                             // reconnect attempts begin. This gives the longer install time before
                             // polling starts.
-                            if (App.ModelServices.CameraType.Id == CameraType.TYPE1)
+                            if (App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Hisilicon)
                             {
                                 reconnected = await App.ModelServices.ReconnectCamera();
                             }
                             else
                             {
-                                reconnected = await App.ModelServices.ReconnectCamera(waitDelay: 30000);
+                                reconnected = await App.ModelServices.ReconnectCamera(initDelayMs: 30000);
                             }
 
                             if (reconnected)
@@ -483,7 +484,7 @@ namespace DrameTo.ViewModels
                     var message = L("ViewModel.MaintenanceTabViewModel.Status.CameraRestarting");
                     log.Info("Camera restarting...");
                     App.ModelServices.SetActionStatus("ViewModel.MaintenanceTabViewModel.Status.CameraRestarting");
-                    reconnected = await App.ModelServices.ReconnectCamera(waitDelay: 10000);
+                    reconnected = await App.ModelServices.ReconnectCamera(initDelayMs: 10000);
 
                     // This runs even when the reconnect did not succeed. In that case the login
                     // and live view buttons are re-enabled in finally.

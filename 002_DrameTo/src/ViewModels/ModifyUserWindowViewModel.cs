@@ -14,7 +14,7 @@ using DrameTo.Models;
 using DrameTo.Localization;
 using NLog;
 using BeldaVo;
-using BeldaVo.UserPrivilegeSettings;
+using static BeldaVo.UserPrivilegeSettings;
 
 
 namespace DrameTo.ViewModels;
@@ -117,7 +117,7 @@ public partial class ModifyUserWindowViewModel : ViewModelBase
         try
         {
             // First, validate data
-            if (IsPasswordModified && !App.ModelServices.IsPasswordEntryValid(NewPswd, ConfirmNewPswd))
+            if (IsPasswordModified && !App.ModelServices.IsPasswordEntryValid(NewPswd, ConfirmNewPswd, null))
             {
                 return;
             }
@@ -127,7 +127,7 @@ public partial class ModifyUserWindowViewModel : ViewModelBase
             UpdateUserSettings();
 
             // Apply button here to modify user settings
-            SettingsChangeSuccess = await Task.Run(() => App.ModelServices.Model.ModifyUser(UserList[UserIndex])) == StatusCode.SUCCESS;
+            SettingsChangeSuccess = await Task.Run(() => App.ModelServices.Model.ModifyUser(UserList[UserIndex])) == BeldaVo.IBeldaVo.GeneralError.NO_ERROR;
 
             if (SettingsChangeSuccess)
             {

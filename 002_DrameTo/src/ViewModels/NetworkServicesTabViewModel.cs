@@ -58,7 +58,7 @@ namespace DrameTo.ViewModels
         private int selectedDdnsProviderIndex;
 
         public string TableTitle => (IsWhiteListRuleType == true) ? "White List IP Filter Rules" : "Black List IP Filter Rules";
-        private ObservableCollection<string> FilterListOptions => new ObservableCollection<string> { "Black List", "White List" };
+        public ObservableCollection<string> FilterListOptions => new ObservableCollection<string> { "Black List", "White List" };
 
         public void UpdateIpFilterGrid()
         {

@@ -157,7 +157,7 @@ public partial class SensorSettingsTabViewModel : ViewModelBase
     [RelayCommand]
     public async Task RefreshSensorSettingsButtonPressedAsync()
     {
-        Window? parent = ResolveParentWindow();
+        Window? parent = ResolveParentWindow(null);
 
         try
         {

@@ -582,7 +582,7 @@ namespace DrameTo.ViewModels
                     // triggerSettings stays null and is exported that way after a warning is
                     // shown.
                     if (App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.NDAA
-                        || (App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Generic && int.TryParse(temp, out int vNumber) && vNumber >= 31))
+                        || (App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Hisilicon && int.TryParse(temp, out int vNumber) && vNumber >= 31))
                     {
                         // The HTTP port is taken from the freshly fetched port settings, so those
                         // must be fetched before this call.

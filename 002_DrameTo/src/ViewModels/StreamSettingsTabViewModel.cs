@@ -9,7 +9,7 @@ using DrameTo.Views;
 using NLog;
 using BeldaVo;
 using static BeldaVo.VideoCapabilities;
-using BeldaVo.SensorSettings.ImageEnhancementSettings;
+using static BraneTia.CVBSSettings;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -355,7 +355,7 @@ namespace DrameTo.ViewModels
                                  .DeviceSettingsTabVm.CvbsSettings.VideoSystem;
             // Any video system other than NTSC is treated as PAL when the rated frame rate is
             // picked.
-            int ratedFps1 = videoStandard == (int)VideoSystemDataType.NTSC ? Constants.FPS_NTSC : Constants.FPS_PAL;
+            int ratedFps1 = videoStandard == (int)VideoSystemEnum.NTSC ? Constants.FPS_NTSC : Constants.FPS_PAL;
 
             // baseCap stays null until capabilities have been fetched. In that case only the
             // encoder level lists and selection are updated, and the fps, I-frame and bitrate
@@ -574,7 +574,7 @@ namespace DrameTo.ViewModels
             int w = StreamSettings.Data[1].Width;
             int videoStandard = ((MainWindowViewModel)App.WindowManager.MainView.DataContext)
                                  .DeviceSettingsTabVm.CvbsSettings.VideoSystem;
-            int ratedFps2 = videoStandard == (int)VideoSystemDataType.NTSC ? Constants.FPS_NTSC : Constants.FPS_PAL;
+            int ratedFps2 = videoStandard == (int)VideoSystemEnum.NTSC ? Constants.FPS_NTSC : Constants.FPS_PAL;
 
             BaseCapData? baseCap = null;
             if (isCamCapabilitiesFetched)
@@ -848,7 +848,7 @@ namespace DrameTo.ViewModels
             int w = StreamSettings.Data[2].Width;
             int videoStandard = ((MainWindowViewModel)App.WindowManager.MainView.DataContext)
                                  .DeviceSettingsTabVm.CvbsSettings.VideoSystem;
-            int ratedFps3 = videoStandard == (int)VideoSystemDataType.NTSC ? Constants.FPS_NTSC : Constants.FPS_PAL;
+            int ratedFps3 = videoStandard == (int)VideoSystemEnum.NTSC ? Constants.FPS_NTSC : Constants.FPS_PAL;
 
             BaseCapData? baseCap = null;
             if (isCamCapabilitiesFetched)
@@ -1628,7 +1628,7 @@ namespace DrameTo.ViewModels
             if (mainVm.SensorSettingsTabVm.CamSensorSettings?.ImageEnhancementSettings != null)
             {
                 mainVm.SensorSettingsTabVm.CamSensorSettings.ImageEnhancementSettings.WideDynamicSwitch =
-                    (int)ImageEnhancementSettings.WideDynamicSwitchStatus.Off;
+                    (int)SensorSettings.ImageEnhancementSettingsData.WideDynamicSwitchStatus.Off;
             }
         }
 
@@ -1907,7 +1907,7 @@ namespace DrameTo.ViewModels
 
             if (Res2SelectedItem == Constants.RESD1)
             {
-                if (videoStandard == (int)VideoSystemDataType.NTSC)
+                if (videoStandard == (int)VideoSystemEnum.NTSC)
                 {
                     StreamSettings.Data[1].Width = 704;
                     StreamSettings.Data[1].Height = 480;
@@ -1930,7 +1930,7 @@ namespace DrameTo.ViewModels
             }
             else if (Res2SelectedItem == Constants.RESCIF)
             {
-                if (videoStandard == (int)VideoSystemDataType.NTSC)
+                if (videoStandard == (int)VideoSystemEnum.NTSC)
                 {
                     StreamSettings.Data[1].Width = 352;
                     StreamSettings.Data[1].Height = 240;
@@ -1966,7 +1966,7 @@ namespace DrameTo.ViewModels
             }
             else if (Res3SelectedItem == Constants.RESCIF)
             {
-                if (videoStandard == (int)VideoSystemDataType.NTSC)
+                if (videoStandard == (int)VideoSystemEnum.NTSC)
                 {
                     StreamSettings.Data[2].Width = 352;
                     StreamSettings.Data[2].Height = 240;

@@ -7,7 +7,6 @@ using DrameTo.Services;
 using DrameTo.Views;
 using DrameTo.ViewModels;
 using DrameTo.Helpers;
-using BraneTia.Services;
 using BeldaVo;
 
 using CommunityToolkit.Mvvm.Input;
@@ -304,7 +303,7 @@ namespace DrameTo.ViewModels
         // The firmware gate reads field index 8 of the dot-split version string, so a version with
         // fewer than 9 fields throws here and the fetch returns false. Only Standard cameras with
         // a parsed value below 31 skip the fetch, and every other case fetches.
-        if ((App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Standard) &&
+        if ((App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Hisilicon) &&
           int.TryParse(camSoftwareVerElements[8], out fwMinYear) &&
           fwMinYear < 31)
         {
@@ -445,7 +444,7 @@ namespace DrameTo.ViewModels
 
         // NDAA cameras always import. Cameras that fail the gate report success without applying
         // anything, so an import elsewhere does not fail on them.
-        if (App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.NDAA || ((App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Standard) && int.TryParse(fwDateMonth, out int fwMinYear) && fwMinYear >= 31))
+        if (App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.NDAA || ((App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Hisilicon) && int.TryParse(fwDateMonth, out int fwMinYear) && fwMinYear >= 31))
         {
           if (settings == null) return false;
 
@@ -481,7 +480,7 @@ namespace DrameTo.ViewModels
       }
       catch (Exception ex)
       {
-        await ShowErrorAsync(ex, ResolveParentWindow(), L("Common.MessageBoxTitle.GenericError"));
+        await ShowErrorAsync(ex, ResolveParentWindow(null), L("Common.MessageBoxTitle.GenericError"));
         log.Error(ex.Message);
       }
       return success;

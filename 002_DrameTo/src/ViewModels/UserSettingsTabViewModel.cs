@@ -298,7 +298,7 @@ namespace DrameTo.ViewModels
             if (settings is null) return false;
 
             var success = false;
-            var parent = App.WindowManager.SettingsManagementWindow ?? App.WindowManager.MainView;
+            var parent = (Avalonia.Controls.Window?)App.WindowManager.SettingsManagementWindow ?? App.WindowManager.MainView;
 
             try
             {

@@ -39,6 +39,8 @@ namespace DrameTo.Views
             return CreateLocalizedItemTemplate("OSDFontAlignmentConverter");
         }
 
+        private IDataTemplate CreateFontTransparencyItemTemplate() => CreateLocalizedItemTemplate("OSDFontTransparencyConverter");
+
         /// <summary>
         /// 创建文本由转换器根据当前项和当前语言生成的选项模板
         /// </summary>

@@ -16,6 +16,8 @@ namespace DrameTo.Views
         /// </summary>
         public AdvancedOSDSettingsWindow()
         {
+            // The converters are registered before the markup loads, so the item templates find them.
+            RegisterOsdConverterResources();
             // Loads the XAML markup at runtime; named controls like the checkboxes only exist
             // after this call.
             AvaloniaXamlLoader.Load(this);

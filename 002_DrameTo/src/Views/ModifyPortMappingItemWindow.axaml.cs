@@ -3,7 +3,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Platform;
 using Avalonia.Styling;
-using DrameTo.Dialog;
 using DrameTo.Localization;
 
 namespace DrameTo.Views;

@@ -18,7 +18,6 @@ using Avalonia.Media.Transformation;
 using Avalonia.Platform;
 using Avalonia.Styling;
 using Avalonia.Threading;
-using DrameTo.Language;
 using DrameTo.Localization;
 using DrameTo.ViewModels;
 using BraneTia;

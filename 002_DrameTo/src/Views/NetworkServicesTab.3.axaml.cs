@@ -19,6 +19,13 @@ namespace DrameTo.Views
 {
     public partial class NetworkServicesTab : UserControl
     {
+        // Compiled-form hooks: mw is an optional populate override (none is set), mx the populate
+        // function itself (Populate in NetworkServicesTab.2).
+        private static Action<object>? mw;
+        private static readonly Action<IServiceProvider, NetworkServicesTab> mx = Populate;
+
+        private void InitializeComponent() => InitializeComponent(this);
+
         /// <summary>
         /// Uses the prebuilt populate delegate when one is set; otherwise populates through a fresh
         /// root service provider.
@@ -166,6 +173,72 @@ namespace DrameTo.Views
                 image.Stretch = Stretch.Uniform;
 
                 return border;
+            }
+
+            /// <summary>
+            /// The IP filter row's edit and delete buttons. Like the port mapping edit button, the
+            /// commands are reached through the named grid's DataContext and get the row item.
+            /// </summary>
+            public static object Build_6(IServiceProvider prov)
+            {
+                var border = new Border
+                {
+                    HorizontalAlignment = HorizontalAlignment.Stretch,
+                    VerticalAlignment = VerticalAlignment.Stretch,
+                    ZIndex = 10
+                };
+
+                var pointerOverStyle = new Style(x => x.OfType<Button>().Class(":pointerover").Template().OfType<ContentPresenter>().Name("PART_ContentPresenter"));
+                pointerOverStyle.Setters.Add(new Setter(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)));
+                pointerOverStyle.Setters.Add(new Setter(Visual.RenderTransformProperty, TransformOperations.Parse("scale(1.1)")));
+                border.Styles.Add(pointerOverStyle);
+
+                var panel = new StackPanel
+                {
+                    HorizontalAlignment = HorizontalAlignment.Center,
+                    VerticalAlignment = VerticalAlignment.Center,
+                    Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
+                    Orientation = Orientation.Horizontal,
+                    Spacing = 10
+                };
+                border.Child = panel;
+                panel.Children.Add(CreateRowButton(prov, "#IpFilterDataGrid.DataContext.ModifyIpFilterRuleButtonPressedCommand", "edit_small.png"));
+                panel.Children.Add(CreateRowButton(prov, "#IpFilterDataGrid.DataContext.DeleteIpFilterRuleButtonPressedCommand", "delete_small.png"));
+
+                return border;
+            }
+
+            /// <summary>
+            /// The DDNS provider ComboBox item: the provider's name.
+            /// </summary>
+            public static object Build_7(IServiceProvider prov)
+            {
+                var textBlock = new TextBlock();
+                textBlock.Bind(TextBlock.TextProperty, new Binding("ProviderName"));
+                return textBlock;
+            }
+
+            private static Button CreateRowButton(IServiceProvider prov, string commandPath, string icon)
+            {
+                var button = new Button
+                {
+                    Width = 20,
+                    Height = 20,
+                    MinWidth = 20,
+                    MinHeight = 20,
+                    Padding = new Thickness(0),
+                    HorizontalContentAlignment = HorizontalAlignment.Center,
+                    VerticalContentAlignment = VerticalAlignment.Center,
+                    Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
+                    Content = new Image
+                    {
+                        Source = new Bitmap(AssetLoader.Open(new Uri("avares://DrameTo/Assets/Images/" + icon))),
+                        Stretch = Stretch.Uniform
+                    }
+                };
+                button.Bind(Button.CommandProperty, CreateNamedBinding(prov, commandPath));
+                button.Bind(Button.CommandParameterProperty, new Binding("."));
+                return button;
             }
 
             /// <summary>

@@ -25,7 +25,7 @@ namespace DrameTo.Views
             ipFilterGrid.PropertyChanged+= IpFilterGrid_PropertyChanged;
 
             // Register events
-            IpFilterDataGrid.GotFocus += IpFilterDataGrid_GotFocus;
+            ipFilterGrid.GotFocus += IpFilterDataGrid_GotFocus;
         }
 
 

@@ -4,16 +4,12 @@ using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
-using BraneTia.Enum;
 using DrameTo.Helpers;
-using BraneTia.Models;
-using BraneTia.Commands;
 using Avalonia;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Controls.Primitives;
-using DrameTo.LocalizationResources;
 using System.Reactive;
 using Avalonia.Controls.Converters;
 using Avalonia.Interactivity;
@@ -22,6 +18,7 @@ using Avalonia.Controls.Templates;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
+using DrameTo.Converters;
 using DrameTo.Localization;
 
 namespace DrameTo.Views

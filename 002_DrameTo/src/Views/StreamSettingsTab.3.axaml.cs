@@ -8,10 +8,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Threading;
 using DrameTo.ViewModels;
 using BraneTia;
-using BraneTia.Cameras;
-using BraneTia.Logging;
 using DrameTo.Localization;
-using BraneTia.Cameras.Base;
 
 namespace DrameTo.Views;
 
@@ -20,10 +17,10 @@ namespace DrameTo.Views;
 /// </summary>
 public partial class StreamSettingsTab : UserControl
 {
-    public StreamSettingsTab()
-    {
-        InitializeComponent();
-    }
+    /// <summary>
+    /// The tab has no markup: its layout is built in code.
+    /// </summary>
+    private void InitializeComponent() => BuildLayout();
 
     /// <summary>
     /// 位类型选项模板：显示随当前语言更新的位类型名称

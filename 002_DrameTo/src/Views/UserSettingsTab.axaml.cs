@@ -3,11 +3,8 @@ using Avalonia.LogicalTree;
 using Avalonia.Controls.Converters;
 using Avalonia;
 using Avalonia.Layout;
-using BraneTia.DrameTo;
-using BraneTia.Json;
 using BraneTia;
 using BeldaVo;
-using CamPlayerApp.Resources;
 using DrameTo.ViewModels;
 using System;
 
