@@ -8,10 +8,10 @@ import argparse, base64, datetime, hashlib, importlib, json, os, re, socket, sys
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 REBOOT_SECONDS = 3
-GROUPS = ("Administrators", "Operator", "MediaUser")
+GROUPS = ("Administrators", "Operator", "Media user")  # the group names the app sends
 # privilege a session needs for a call (the codes the app grants per user)
 NEEDS = {"sdks_set_sensor_param": "9100000002", "sdks_save_sensor_param": "9100000002",
-         "sdks_operator_privilege_user": "9400000002", "sdks_get_device_log": "9600000001",
+         "sdks_get_device_log": "9600000001",
          "sdks_dev_reboot": "9500000002", "sdks_dev_reset": "9500000002", "sdks_update_ipc": "9500000002"}
 SETTINGS_PRIV = "9500000001"
 camera = None
@@ -268,7 +268,7 @@ class Camera:
         merge(item, {k: v for k, v in new.items() if k in cur})
         caps = [c for cl in self.state["video_cap"]["video_cap_list"] for b in cl["base_stream_list"] if b["stream_id"] == item["stream"]
                 for e in b["encoder_param"] if e["en_type"] == item["v_enc"] for c in e["base_cap"]
-                if (c["width"], c["height"]) == (item["width"], item["height"])]
+                if (c["width"], c["height"]) == (item["width"], {576: 480, 288: 240}.get(item["height"], item["height"]))]  # PAL D1/CIF
         if not caps:
             return -1,                       # codec or resolution this stream cannot encode
         c = caps[0]
@@ -363,8 +363,10 @@ class Camera:
         req = json.loads(s)
         kind, given = req.get("type"), (req.get("user_list") or [None])[0]
         public = lambda u: dict(u, password="")
-        if kind == 7:
+        if kind == 7:                         # every user may read its own entry
             return {"user_list": [public(self.find_user(ses.user))]}
+        if "9400000002" not in [p["privilege"] for p in self.find_user(ses.user)["privilege_list"]]:
+            return -3,                        # the rest needs the privilege-management right
         if kind == 4:
             return {"type": 4, "camera_id": 0, "ptz_id": 0,
                     "user_list": [public(u) for u in self.state["users"] if u["group_name"] != "SuperAdmin"]}

@@ -113,7 +113,19 @@ namespace Gst
 
         public void EnableSyncMessageEmission() => Native.gst_bus_enable_sync_message_emission(Handle);
 
-        public void AddSignalWatch() => Native.gst_bus_add_signal_watch(Handle);
+        static readonly IntPtr watchContext = Native.g_main_context_new();
+
+        /// <summary>
+        /// Adds the bus watch on a main context of its own that nothing iterates. The watch would
+        /// otherwise sit on the default context, which the UI toolkit's GLib thread (started for
+        /// file dialogs on Linux) runs, and that thread would take messages before Poll sees them.
+        /// </summary>
+        public void AddSignalWatch()
+        {
+            Native.g_main_context_push_thread_default(watchContext);
+            Native.gst_bus_add_signal_watch(Handle);
+            Native.g_main_context_pop_thread_default(watchContext);
+        }
 
         /// <summary>Raised on the posting (streaming) thread for every message; needs EnableSyncMessageEmission.</summary>
         public event SyncMessageHandler SyncMessage

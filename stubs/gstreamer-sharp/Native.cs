@@ -15,6 +15,9 @@ namespace GLib
 
         [DllImport(Glib)] internal static extern void g_free(IntPtr p);
         [DllImport(Glib)] internal static extern void g_error_free(IntPtr error);
+        [DllImport(Glib)] internal static extern IntPtr g_main_context_new();
+        [DllImport(Glib)] internal static extern void g_main_context_push_thread_default(IntPtr context);
+        [DllImport(Glib)] internal static extern void g_main_context_pop_thread_default(IntPtr context);
 
         [DllImport(Gobj)] internal static extern IntPtr g_object_ref_sink(IntPtr obj);
         [DllImport(Gobj)] internal static extern bool g_object_is_floating(IntPtr obj);

@@ -209,6 +209,6 @@ public class OSDSettings
     {
         None = 0,
         Time = 1,
-        Custom = 2
+        Custom = 5
     }
 }

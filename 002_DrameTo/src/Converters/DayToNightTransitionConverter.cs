@@ -18,8 +18,9 @@ namespace DrameTo.Converters
                 return null;
             }
 
-            int? currentValue = (int?)value;
-            int? lastValue = (int?)parameter;
+            // A slider hands back a double and markup passes the bound as a string.
+            int? currentValue = System.Convert.ToInt32(value, culture);
+            int? lastValue = System.Convert.ToInt32(parameter, CultureInfo.InvariantCulture);
 
             // Example: value 5 with bound 3 gives 5. Value 2 with bound 3 gives 4. ConvertBack
             // applies the same rule.
@@ -33,8 +34,9 @@ namespace DrameTo.Converters
                 return null;
             }
 
-            int? currentValue = (int?)value;
-            int? lastValue = (int?)parameter;
+            // A slider hands back a double and markup passes the bound as a string.
+            int? currentValue = System.Convert.ToInt32(value, culture);
+            int? lastValue = System.Convert.ToInt32(parameter, CultureInfo.InvariantCulture);
 
             return currentValue > lastValue ? currentValue : lastValue + 1;
         }

@@ -17,10 +17,9 @@ public class NightToDayTransitionConverter : IValueConverter
         {
             if (value == null || parameter == null) return null!;
 
-            int? dataValue = (int?)value;
-            // The parameter must be boxed as an int; a string parameter from markup would make the
-            // cast throw.
-            int? maxValue = (int?)parameter;
+            // A slider hands back a double and markup passes the maximum as a string.
+            int? dataValue = System.Convert.ToInt32(value, culture);
+            int? maxValue = System.Convert.ToInt32(parameter, CultureInfo.InvariantCulture);
 
             // Max 값 범위안에 세팅한다.
             if (dataValue < maxValue)
@@ -41,8 +40,9 @@ public class NightToDayTransitionConverter : IValueConverter
         {
             if (value == null || parameter == null) return null!;
 
-            int? dataValue = (int?)value;
-            int? maxValue = (int?)parameter;
+            // A slider hands back a double and markup passes the maximum as a string.
+            int? dataValue = System.Convert.ToInt32(value, culture);
+            int? maxValue = System.Convert.ToInt32(parameter, CultureInfo.InvariantCulture);
 
             // Max 값 범위안에 세팅한다.
             if (dataValue < maxValue)

@@ -517,7 +517,8 @@ namespace DrameTo.ViewModels
                 // dropped.
                 OSDPreview.DataContext = null; // Performs cleanup on Dispose().
                 OSDPreview = null;
-                IsOSDPreviewActive = false;
+                // The stopped preview leaves the OSD tab; StartOSDPreview puts a new one there.
+                OsdPreviewContentControl = new ContentControl();
             }
         }
         /// <summary>
@@ -1168,6 +1169,30 @@ namespace DrameTo.ViewModels
                     }
                 }
                 //else keep everything disabled since camera is still restarting for the new IP prefs.
+            }
+        }
+        /// <summary>
+        /// Get network settings from the connected camera and update the UI.
+        /// </summary>
+        [RelayCommand]
+        public async Task RefreshNetworkSettingsButtonPressedAsync(Button? btn = null)
+        {
+            try
+            {
+                SetMainWindowBusy(true);
+                DeviceSettingsButtonsEnabled = false;
+
+                if (await FetchNetworkSettingsAync(btn))
+                    UpdateActionStatusText("ViewModel.DeviceSettingsTabViewModel.Status.NetworkSettingsFetched");
+            }
+            finally
+            {
+                // Restore the buttons only if the background worker is not still fetching all settings.
+                if (!App.ModelServices!.DeviceSettingsQueryInProgress)
+                {
+                    DeviceSettingsButtonsEnabled = true;
+                    SetMainWindowBusy(false);
+                }
             }
         }
         /// <summary>

@@ -142,9 +142,9 @@ public partial class SensorSettingsTabViewModel : ViewModelBase
 
     public bool IsExposureModeAutoOrShutterPriority => this.ExpMode == 0 || this.ExpMode == 2;
 
-    public string ShutterLabel => this.ExpMode == 0 ? "Max Shutter Speed" : "Fixed Shutter Speed";
+    public string ShutterLabel => L(this.ExpMode == 0 ? "View.SensorSettingsTab.Lbl_MaxShutter" : "View.SensorSettingsTab.Lbl_FixedShutter");
 
-    public string GainLabel => this.ExpMode == 0 ? "Max Gain" : "Fixed Gain";
+    public string GainLabel => L(this.ExpMode == 0 ? "View.SensorSettingsTab.Lbl_MaxGain" : "View.SensorSettingsTab.Lbl_FixedGain");
 
     public bool IsWbManualMode => this.WbMode == 9;
 

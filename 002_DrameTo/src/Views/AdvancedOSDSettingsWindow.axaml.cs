@@ -2,7 +2,9 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using Avalonia.Markup.Xaml;
+using System.Linq;
 using DrameTo.ViewModels;
 using CommunityToolkit.Mvvm.Input;
 
@@ -11,8 +13,7 @@ namespace DrameTo.Views
     public partial class AdvancedOSDSettingsWindow : Window
     {
         /// <summary>
-        /// Has no code-behind logic; the XAML binds via ReflectionBinding to whatever DataContext
-        /// the opener assigns.
+        /// The XAML binds via ReflectionBinding to whatever DataContext the opener assigns.
         /// </summary>
         public AdvancedOSDSettingsWindow()
         {
@@ -21,6 +22,15 @@ namespace DrameTo.Views
             // Loads the XAML markup at runtime; named controls like the checkboxes only exist
             // after this call.
             AvaloniaXamlLoader.Load(this);
+
+            // Every combo box shows its values as localized labels: the size ones (class Size) 16/32/64,
+            // the alignment ones (class align) 0/1, the global one the transparency levels.
+            foreach (var combo in this.GetLogicalDescendants().OfType<ComboBox>())
+            {
+                combo.ItemTemplate = combo.Classes.Contains("Size") ? CreateFontSizeItemTemplate()
+                    : combo.Classes.Contains("align") ? CreateFontAlignmentItemTemplate()
+                    : CreateFontTransparencyItemTemplate();
+            }
         }
     }
 }

@@ -2,6 +2,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 using DrameTo.Controls;
+using DrameTo.ViewModels;
 using System;
 using System.Collections.Generic;
 
@@ -69,6 +70,26 @@ namespace DrameTo.Views
             {
                 string name = $"CustomOverlay{i + 1}";
                 customOsdOverlayList[i] = this.Find<DraggableBorder>(name) ?? throw new InvalidOperationException(name + " not found.");
+            }
+
+            // A fetch while the OSD preview is not laid out cannot place the overlays (the preview
+            // has no size yet), so they are placed from the fetched settings once it has one.
+            var osdPreviewPanel = this.Find<Panel>("OSDPreviewPanel") ?? throw new InvalidOperationException("OSDPreviewPanel not found.");
+            osdPreviewPanel.SizeChanged += (s, e) => PlaceOverlays();
+        }
+
+        /// <summary>
+        /// Moves every overlay to the position the camera's OSD settings hold (percent of the frame).
+        /// Canvas 0 is the date and time, 2 the indicator, 1 and 3 to 7 the custom texts 1 to 6.
+        /// </summary>
+        private void PlaceOverlays()
+        {
+            var canvases = (DataContext as DeviceSettingsTabViewModel)?.OSDSettings?.OsdUserParam.CanvasProperList;
+
+            for (int i = 0; canvases != null && i < canvases.Count && i < 8; i++)
+            {
+                var border = i == 0 ? dateOverlay : i == 2 ? liveViewIndicator : customOsdOverlayList[i == 1 ? 0 : i - 2];
+                border.Move(canvases[i].AreaParam.TopX, canvases[i].AreaParam.TopY);
             }
         }
 

@@ -39,6 +39,9 @@ public partial class NetworkServicesTab : UserControl
     private static void Populate(IServiceProvider serviceProvider, NetworkServicesTab root)
     {
         var nameScope = new NameScope();
+        // The row templates (XamlClosure_11) resolve "#Name" bindings through the provider's name
+        // scope, as a compiled form's context would serve it.
+        serviceProvider = new NameScopeProvider(serviceProvider, nameScope);
 
         root.Background = new ImmutableSolidColorBrush(0x1FFFFFFF);
         // These two converters must be in Resources before CreatePortMappingTab runs. That method
@@ -231,10 +234,11 @@ public partial class NetworkServicesTab : UserControl
 
         var tableTitle = AddToGrid(ruleGrid, new TextBlock
         {
-            Width = 120,
             Margin = new Thickness(0, 15, 0, 0),
             VerticalAlignment = VerticalAlignment.Center,
         }, 1, 0);
+        // Spans both columns so the longer list titles are not cut at the label width.
+        Grid.SetColumnSpan(tableTitle, 2);
         tableTitle.Bind(TextBlock.TextProperty, new Binding("TableTitle"));
 
         var dataGrid = CreateDataGrid(nameScope, "IpFilterDataGrid");

@@ -21,7 +21,7 @@ namespace DrameTo.Views
     {
         // Compiled-form hooks: mw is an optional populate override (none is set), mx the populate
         // function itself (Populate in NetworkServicesTab.2).
-        private static Action<object>? mw;
+        private static Action<object>? mw = null;
         private static readonly Action<IServiceProvider, NetworkServicesTab> mx = Populate;
 
         private void InitializeComponent() => InitializeComponent(this);
@@ -38,6 +38,11 @@ namespace DrameTo.Views
                 return;
             }
             mx(XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), control);
+        }
+
+        private sealed class NameScopeProvider(IServiceProvider parent, INameScope nameScope) : IServiceProvider
+        {
+            public object? GetService(Type serviceType) => serviceType == typeof(INameScope) ? nameScope : parent.GetService(serviceType);
         }
 
         private partial class XamlClosure_11

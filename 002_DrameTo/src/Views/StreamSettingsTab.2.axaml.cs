@@ -42,8 +42,8 @@ namespace DrameTo.Views
 
             // An alpha of 0x1F gives about 12% white over whatever lies behind the tab.
             Background = new ImmutableSolidColorBrush(0x1FFFFFFFu);
-            // The converters must be in Resources before any column is built, because
-            // CreateItemTemplate looks them up by key when it creates the template.
+            // The converters must be in Resources before any item is shown, because
+            // CreateLocalizedNameText looks them up by key.
             Resources.Add("EncTypeToNameConverter", new EncTypeToNameConverter());
             Resources.Add("EncLevelTypeToNameConverter", new EncLevelTypeToNameConverter());
             Resources.Add("BitTypeToNameConverter", new BitTypeToNameConverter());
@@ -227,19 +227,10 @@ namespace DrameTo.Views
             comboBox.Bind(SelectingItemsControl.SelectedItemProperty, new Binding(selectedItemPath) { Mode = BindingMode.TwoWay });
             if (converterKey != null)
             {
-                comboBox.ItemTemplate = CreateItemTemplate(converterKey);
+                // The localized template also follows language switches (StreamSettingsTab.cs).
+                comboBox.ItemTemplate = CreateLocalizedNameTemplate(converterKey);
             }
             return comboBox;
-        }
-
-        private IDataTemplate CreateItemTemplate(string converterKey)
-        {
-            // If the key is missing or is not an IValueConverter, the lookup gives null and the
-            // item's own ToString text is shown.
-            return new FuncDataTemplate<object>((_, _) => new TextBlock
-            {
-                [!TextBlock.TextProperty] = new Binding { Converter = Resources[converterKey] as IValueConverter }
-            });
         }
 
         private static StackPanel CreateQualityPanel(int stream, params Control[] children)

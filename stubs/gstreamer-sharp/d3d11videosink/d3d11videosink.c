@@ -8,12 +8,12 @@
 #include <gst/gst.h>
 #include <gst/video/videooverlay.h>
 
-typedef struct { GstBin bin; GstElement *sink; } D3D11Sink;
-typedef struct { GstBinClass parent_class; } D3D11SinkClass;
+typedef struct { GstBin bin; GstElement *sink; } GstD3D11VideoSink;
+typedef struct { GstBinClass parent_class; } GstD3D11VideoSinkClass;
 enum { PROP_0, PROP_SYNC, PROP_ASYNC };
 
 static void overlay_init (GstVideoOverlayInterface *iface);
-G_DEFINE_TYPE_WITH_CODE (D3D11Sink, d3d11_sink, GST_TYPE_BIN,
+G_DEFINE_TYPE_WITH_CODE (GstD3D11VideoSink, gst_d3d11_video_sink, GST_TYPE_BIN,
     G_IMPLEMENT_INTERFACE (GST_TYPE_VIDEO_OVERLAY, overlay_init))
 
 static GstStaticPadTemplate sink_template = GST_STATIC_PAD_TEMPLATE ("sink", GST_PAD_SINK,
@@ -21,14 +21,14 @@ static GstStaticPadTemplate sink_template = GST_STATIC_PAD_TEMPLATE ("sink", GST
 
 static void set_window_handle (GstVideoOverlay *overlay, guintptr handle)
 {
-  D3D11Sink *self = (D3D11Sink *) overlay;
+  GstD3D11VideoSink *self = (GstD3D11VideoSink *) overlay;
   if (self->sink)
     gst_video_overlay_set_window_handle (GST_VIDEO_OVERLAY (self->sink), handle);
 }
 
 static void expose (GstVideoOverlay *overlay)
 {
-  D3D11Sink *self = (D3D11Sink *) overlay;
+  GstD3D11VideoSink *self = (GstD3D11VideoSink *) overlay;
   if (self->sink)
     gst_video_overlay_expose (GST_VIDEO_OVERLAY (self->sink));
 }
@@ -43,19 +43,19 @@ static const char *prop_name (guint id) { return id == PROP_SYNC ? "sync" : "asy
 
 static void set_property (GObject *obj, guint id, const GValue *value, GParamSpec *pspec)
 {
-  D3D11Sink *self = (D3D11Sink *) obj;
+  GstD3D11VideoSink *self = (GstD3D11VideoSink *) obj;
   if (self->sink)
     g_object_set_property (G_OBJECT (self->sink), prop_name (id), value);
 }
 
 static void get_property (GObject *obj, guint id, GValue *value, GParamSpec *pspec)
 {
-  D3D11Sink *self = (D3D11Sink *) obj;
+  GstD3D11VideoSink *self = (GstD3D11VideoSink *) obj;
   if (self->sink)
     g_object_get_property (G_OBJECT (self->sink), prop_name (id), value);
 }
 
-static void d3d11_sink_init (D3D11Sink *self)
+static void gst_d3d11_video_sink_init (GstD3D11VideoSink *self)
 {
   self->sink = gst_element_factory_make ("ximagesink", NULL);
   if (!self->sink) {
@@ -70,7 +70,7 @@ static void d3d11_sink_init (D3D11Sink *self)
   GST_OBJECT_FLAG_SET (self, GST_ELEMENT_FLAG_SINK);
 }
 
-static void d3d11_sink_class_init (D3D11SinkClass *klass)
+static void gst_d3d11_video_sink_class_init (GstD3D11VideoSinkClass *klass)
 {
   GObjectClass *oclass = G_OBJECT_CLASS (klass);
   oclass->set_property = set_property;
@@ -86,7 +86,7 @@ static void d3d11_sink_class_init (D3D11SinkClass *klass)
 
 static gboolean plugin_init (GstPlugin *plugin)
 {
-  return gst_element_register (plugin, "d3d11videosink", GST_RANK_NONE, d3d11_sink_get_type ());
+  return gst_element_register (plugin, "d3d11videosink", GST_RANK_NONE, gst_d3d11_video_sink_get_type ());
 }
 
 GST_PLUGIN_DEFINE (GST_VERSION_MAJOR, GST_VERSION_MINOR, d3d11videosink,
