@@ -367,9 +367,9 @@ class Camera:
             return {"user_list": [public(self.find_user(ses.user))]}
         if "9400000002" not in [p["privilege"] for p in self.find_user(ses.user)["privilege_list"]]:
             return -3,                        # the rest needs the privilege-management right
-        if kind == 4:
+        if kind == 4:                         # with passwords: the app's settings export re-adds these users
             return {"type": 4, "camera_id": 0, "ptz_id": 0,
-                    "user_list": [public(u) for u in self.state["users"] if u["group_name"] != "SuperAdmin"]}
+                    "user_list": [dict(u) for u in self.state["users"] if u["group_name"] != "SuperAdmin"]}
         if not isinstance(given, dict) or not given.get("user_name"):
             return -1,
         name, users = given["user_name"], self.state["users"]

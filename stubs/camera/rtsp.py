@@ -43,7 +43,7 @@ def launch(n):
                                 kbps=max(64, min(s.get("bps") or 1024, MAX_KBPS)))
     return ("videotestsrc is-live=true pattern=%d ! video/x-raw,format=I420,width=%d,height=%d,framerate=%d/1 "
             "! timeoverlay text=\"stream %d %s %dx%d\" halignment=left valignment=top ! %s"
-            % ((0, 18, 1)[(n - 1) % 3], w & ~1, h & ~1, fps, n, codec.upper(), s.get("width", 0), s.get("height", 0), enc))
+            % ((0, 18, 24)[(n - 1) % 3], w & ~1, h & ~1, fps, n, codec.upper(), s.get("width", 0), s.get("height", 0), enc))
 
 
 class _Factory(GstRtspServer.RTSPMediaFactory):

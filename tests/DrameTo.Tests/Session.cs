@@ -1,44 +1,116 @@
+using System.Reflection;
+using CommunityToolkit.Mvvm.ComponentModel;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
 using DrameTo.ViewModels;
 using DrameTo.Views;
 
 namespace DrameTo.Tests;
 
 /// <summary>
-/// Brings the program up the way App.OnFrameworkInitializationCompleted does, and logs in through
-/// the login dialog's view model.
+/// Brings the program up once, the way App.OnFrameworkInitializationCompleted does, and logs in
+/// through the login dialog's view model; the main window's own connection timer then loads the
+/// camera's settings.
 /// </summary>
 public static class Session
 {
-    public static MainWindowViewModel OpenMainWindow()
+    private static MainWindowViewModel? main;
+
+    public static MainWindowViewModel Main => main ??= OpenMainWindow();
+
+    /// <summary>
+    /// App.OnFrameworkInitializationCompleted makes the main view model before it looks at the
+    /// lifetime, which the headless platform does not have; that view model (found among those
+    /// listening to CameraServices) gets its main window here.
+    /// </summary>
+    private static MainWindowViewModel OpenMainWindow()
     {
-        App.WindowManager.LoginWindow?.Close();
-        var vm = new MainWindowViewModel();
+        var listeners = (Delegate)typeof(ObservableObject).GetField("PropertyChanged", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(App.ModelServices)!;
+        var vm = listeners.GetInvocationList().Select(d => d.Target).OfType<MainWindowViewModel>().Single();
         var window = new MainWindow { DataContext = vm };
         App.WindowManager.SetMainWindow(window);
         window.Show();
         return vm;
     }
 
-    /// <summary>Logs in and loads every setting, as the main window's connection timer does.</summary>
+    private static string LoggedIn => Localization.LocalizationManager.Instance["ViewModel.MainWindowViewModel.Status.LoggedIn"];
+
+    /// <summary>Logs in and waits until every setting is loaded and the tabs are enabled.</summary>
     public static async Task<MainWindowViewModel> LoginAsync(CameraFixture camera, string user = CameraFixture.User, string password = CameraFixture.Password)
     {
-        var vm = OpenMainWindow();
-        await Connect(camera, user, password);
-        Assert.True(await vm.IsCameraConnected());
+        var vm = Main;
+        if (App.ModelServices.IsCameraConnected && App.ModelServices.Login.Uname == user && App.ModelServices.Login.Cport == camera.ControlPort.ToString())
+        {
+            return vm;
+        }
+        await LogoutAsync();
+        Assert.Empty(await AnsweringDialogs(async () =>
+        {
+            await Connect(camera, user, password);
+            await WaitUntil(() => !vm.IsConnecting && App.ModelServices.ActionStatusText == LoggedIn);
+        }));
         return vm;
     }
 
-    public static async Task Connect(CameraFixture camera, string user, string password)
+    public static async Task LogoutAsync()
     {
-        if (App.ModelServices.IsCameraConnected)
+        if (!App.ModelServices.IsCameraConnected)
         {
-            await App.ModelServices.DisconnectCam();
+            return;
         }
+        App.WindowManager.LoginWindow?.Close();
+        await Main.LogoutButtonPressedAsync();
+        // The main window's connection timer notices the logout and brings back the login dialog.
+        await WaitUntil(() => App.WindowManager.LoginWindow != null && !Main.IsConnecting);
+    }
+
+    public static Task Connect(CameraFixture camera, string user, string password)
+    {
+        _ = Main;
         var login = App.ModelServices.Login;
         login.Ip = CameraFixture.Ip;
         login.Uname = user;
         login.Pswd = password;
         login.Cport = camera.ControlPort.ToString();
-        await new LoginWindowViewModel().ConnectButtonPressed();
+        return new LoginWindowViewModel().ConnectButtonPressed();
     }
+
+    public static async Task WaitUntil(Func<bool> condition, int timeoutMs = 60000)
+    {
+        var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < deadline, "Timed out waiting for the program.");
+            await Task.Delay(100);
+        }
+    }
+
+    /// <summary>
+    /// Runs a job, answering each message box it shows with the button whose caption is given (the
+    /// box's default when none), and returns the texts the boxes showed.
+    /// </summary>
+    public static async Task<List<string>> AnsweringDialogs(Func<Task> job, string? button = null)
+    {
+        var texts = new List<string>();
+        var task = job();
+        while (!task.IsCompleted)
+        {
+            var windows = OpenWindows(App.WindowManager.MainView).Concat(OpenWindows(App.WindowManager.LiveView));
+            foreach (var box in windows.OfType<MessageBox>().ToList())
+            {
+                texts.Add(box.FindControl<TextBlock>("Text")!.Text!);
+                var choice = box.FindControl<StackPanel>("Buttons")!.Children.OfType<Button>().FirstOrDefault(b => Equals(b.Content, button));
+                if (choice != null)
+                    choice.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                else
+                    box.Close();
+            }
+            await Task.Delay(50);
+        }
+        await task;
+        return texts;
+    }
+
+    private static IEnumerable<Window> OpenWindows(Window? owner) =>
+        owner == null ? [] : owner.OwnedWindows.SelectMany(w => OpenWindows(w).Prepend(w));
 }

@@ -2,14 +2,14 @@ using Avalonia.Headless.XUnit;
 
 namespace DrameTo.Tests;
 
+[Collection("camera")]
 public class StartupTests
 {
     [AvaloniaFact]
     public void MainWindowOpensWithTheLoginDialogOverIt()
     {
-        var vm = Session.OpenMainWindow();
+        var vm = Session.Main;
 
-        Assert.NotNull(App.WindowManager.MainView);
         Assert.Same(vm, App.WindowManager.MainView.DataContext);
         Assert.True(App.WindowManager.LoginWindow?.IsVisible);
         Assert.False(vm.IsMainTabControlEnabled);

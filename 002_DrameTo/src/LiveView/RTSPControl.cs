@@ -17,6 +17,7 @@ namespace DrameTo.LiveView
         private IPlatformHandle?            platformHandle;
         private RTSPGStreamerClient?        client;
         private DispatcherTimer?            statusCheckTimer;
+        private RTSPStreamConfiguration?    builtConfiguration;
 
         private readonly Logger             log = LogManager.GetCurrentClassLogger();
 
@@ -68,6 +69,7 @@ namespace DrameTo.LiveView
                 if (platformHandle != null)
                 {
                     client = new RTSPGStreamerClient(streamConfiguration.PipelineType);
+                    builtConfiguration = streamConfiguration;
 
                     statusCheckTimer = new(DispatcherPriority.Normal);
                     // The connection state is polled every 100 ms on the UI thread.
@@ -138,8 +140,11 @@ namespace DrameTo.LiveView
                     return;
                 }
 
-                // Ensure the associated pipeline is not already in use before building it
-                if (element is RTSPControl o && o.ClientState == RTSPClientStates.Disconnected)
+                // Ensure the associated pipeline is not already in use before building it. Every
+                // control subscribes to the class-wide Changed, so this runs once per control for
+                // the same new value: a configuration the client was already built from is skipped,
+                // while a new one (another stream) replaces a playing pipeline.
+                if (element is RTSPControl o && (o.ClientState == RTSPClientStates.Disconnected || o.builtConfiguration != commandValue))
                 {
                     o.KillCamera();
                     o.BuildPipeline(commandValue);

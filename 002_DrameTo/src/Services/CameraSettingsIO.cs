@@ -127,6 +127,8 @@ namespace DrameTo.Services
             return JsonConvert.DeserializeObject<CameraSettingsIO>(json, Converter.Settings);
         }
 
+        private static string NotSettingsFileMessage => DrameTo.Localization.LocalizationManager.Instance["View.SettingsManagementWindow.Msg_NotSettingsFile"];
+
         public static CameraSettingsIO ImportCameraSettings(string filepath)
         {
             // This instance is always replaced by the result of FromJson. It matters only if that
@@ -137,15 +139,28 @@ namespace DrameTo.Services
             {
                 using (JsonTextReader jsonReader = new JsonTextReader(reader))
                 {
-                    // The cast throws if the file's root token is not a JSON object, for example
-                    // an array. A file that is not valid JSON throws while it is being read.
-                    JObject jsonObject = (JObject)JToken.ReadFrom(jsonReader);
-                    // The parsed object is turned back into text, so that FromJson can apply
-                    // Converter.Settings during deserialization.
-                    string json = JsonConvert.SerializeObject(jsonObject);
-                    camSettings = CameraSettingsIO.FromJson(json);
+                    try
+                    {
+                        // The cast throws if the file's root token is not a JSON object, for
+                        // example an array. A file that is not valid JSON throws while it is read.
+                        JObject jsonObject = (JObject)JToken.ReadFrom(jsonReader);
+                        // The parsed object is turned back into text, so that FromJson can apply
+                        // Converter.Settings during deserialization.
+                        string json = JsonConvert.SerializeObject(jsonObject);
+                        camSettings = CameraSettingsIO.FromJson(json);
+                    }
+                    catch (Exception ex) when (ex is JsonException or InvalidCastException)
+                    {
+                        throw new InvalidDataException(NotSettingsFileMessage, ex);
+                    }
                 }
             }
+            // A JSON object holding none of the groups is not a settings file either.
+            if (camSettings == null || new object[] { camSettings.GeneralSettings, camSettings.StreamSettings, camSettings.SensorSettings,
+                    camSettings.NetworkSettings, camSettings.PortSettings, camSettings.TimeZoneSettings, camSettings.NtpSettings,
+                    camSettings.TriggerSettings, camSettings.UserSettings, camSettings.OsdSettings, camSettings.CvbsSettings,
+                    camSettings.PortMapSettings, camSettings.IpFilterSettings, camSettings.DdnsSettings }.All(g => g == null))
+                throw new InvalidDataException(NotSettingsFileMessage);
             return camSettings;
         }
 
@@ -242,19 +257,20 @@ namespace DrameTo.Services
             
             camSettingsJson.Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("DdnsSettings")).ToList().Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("DDNSProvider")).ToList().Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("provider_list")).ToList().Descendants().OfType<JProperty>().Where(m => attrToRemove.Any(crit => m.Name.Equals(crit))).ToList().ForEach(attr => attr.Remove());
 
-            // These are top-level user fields. The passes below work on entries under properties
-            // whose names start with "user_list" and "privilege_list".
+            // These are top-level user fields; the property-named copies (Type, ..., UserList) stay.
+            // The passes below drop the JSON-named copies inside UserList and its PrivilegeList
+            // entries, so each value is in the file once and an import does not add a list twice.
             attrToRemove = new string[] { "type", "camera_id", "ptz_id", "user_list" };
             
             camSettingsJson.Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("UserSettings")).ToList().Descendants().OfType<JProperty>().Where(m => attrToRemove.Any(crit => m.Name.Equals(crit))).ToList().ForEach(attr => attr.Remove());
 
             attrToRemove = new string[] { "user_name", "password", "group_name", "lock_flag", "lock_time", "multi_login_flag", "desc", "privilege_list" };
           
-            camSettingsJson.Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("UserSettings")).ToList().Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("user_list")).ToList().Descendants().OfType<JProperty>().Where(m => attrToRemove.Any(crit => m.Name.Equals(crit))).ToList().ForEach(attr => attr.Remove());
+            camSettingsJson.Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("UserSettings")).ToList().Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("UserList")).ToList().Descendants().OfType<JProperty>().Where(m => attrToRemove.Any(crit => m.Name.Equals(crit))).ToList().ForEach(attr => attr.Remove());
 
             attrToRemove = new string[] { "privilege", "description", "has_dev_flag", "all_dev_flag", "dev_list" };
             
-            camSettingsJson.Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("UserSettings")).ToList().Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("user_list")).ToList().Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("privilege_list")).Descendants().OfType<JProperty>().Where(m => attrToRemove.Any(crit => m.Name.Equals(crit))).ToList().ForEach(attr => attr.Remove());
+            camSettingsJson.Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("UserSettings")).ToList().Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("UserList")).ToList().Descendants().OfType<JProperty>().Where(attr => attr.Name.StartsWith("PrivilegeList")).Descendants().OfType<JProperty>().Where(m => attrToRemove.Any(crit => m.Name.Equals(crit))).ToList().ForEach(attr => attr.Remove());
 
             string json = JsonConvert.SerializeObject(camSettingsJson, Formatting.Indented);
             DateTime now = DateTime.Now;

@@ -73,6 +73,10 @@ namespace DrameTo.ViewModels
                         // the live view is closed and the window goes away.
                         await MessageBox.Show(parent, message + " Please login again with the new credentials.", L("Common.MessageBoxTitle.PasswordUpdate"), MessageBox.MessageBoxButtons.Ok);
 
+                        // The dialog closes before the disconnect: the lost connection reopens the
+                        // login dialog, which must not open over this modal one.
+                        OnRequestClose?.Invoke(this, EventArgs.Empty);
+
                         // Disconnect camera (old credentials may no longer be valid)
                         if (App.ModelServices.IsCameraConnected)
                         {
@@ -86,9 +90,6 @@ namespace DrameTo.ViewModels
                             // disconnect.
                             App.ModelServices.IsCameraConnected = await ((MainWindowViewModel)App.WindowManager.MainView.DataContext).IsCameraConnected();
                         }
-
-                        // Close the window after the message box is dismissed
-                        OnRequestClose?.Invoke(this, EventArgs.Empty);
                     }
                 }
             }

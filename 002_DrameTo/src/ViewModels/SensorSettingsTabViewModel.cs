@@ -557,8 +557,20 @@ public partial class SensorSettingsTabViewModel : ViewModelBase
 
         AntishakeEnabled = this.CamSensorSettings.ImageEnhancementSettings.ElectronicImageStabilization == 1;
 
-        DayNightThreshold = this.IsHisiCamType ? this.CamSensorSettings.DayNightSettings.DayNightThreshold : -1;
-        NightDayThreshold = this.IsHisiCamType ? this.CamSensorSettings.DayNightSettings.NightDayThreshold : -1;
+        int dayNight = this.IsHisiCamType ? this.CamSensorSettings.DayNightSettings.DayNightThreshold : -1;
+        int nightDay = this.IsHisiCamType ? this.CamSensorSettings.DayNightSettings.NightDayThreshold : -1;
+        // The view clamps each threshold against the other one as it arrives, so they are set in
+        // the order that keeps night-to-day below day-to-night at every step.
+        if (nightDay < DayNightThreshold)
+        {
+            NightDayThreshold = nightDay;
+            DayNightThreshold = dayNight;
+        }
+        else
+        {
+            DayNightThreshold = dayNight;
+            NightDayThreshold = nightDay;
+        }
 
         WbMode = this.CamSensorSettings.WhiteBalanceSettings.Mode;
 

@@ -184,6 +184,10 @@ namespace DrameTo.ViewModels
                         return;
                     }
 
+                    // The file is parsed once, before anything is marked as importing or sent to
+                    // the camera, so a file that is not a settings file stops here.
+                    CameraSettingsIO importedSettings = CameraSettingsIO.ImportCameraSettings(ImportSettingsFilepath);
+
                     ((MainWindowViewModel)App.WindowManager.MainView.DataContext).SetImportingSettingsFlag(true);
                     App.ModelServices.ImportInProgress = true;
                     // Whether live view was open has to be recorded before CloseLiveView runs,
@@ -196,11 +200,6 @@ namespace DrameTo.ViewModels
                     ((MainWindowViewModel)App.WindowManager.MainView.DataContext).LiveViewButtonEnabled = false;
 
                     ((MainWindowViewModel)App.WindowManager.MainView.DataContext).DeviceSettingsTabVm.StopOSDPreview();
-
-                    // The file is parsed once, before any group is sent. A file that cannot be
-                    // read lands in the catch blocks before anything is written to the camera. An
-                    // ArgumentException is reported as "file not found", whatever its real cause.
-                    CameraSettingsIO importedSettings = CameraSettingsIO.ImportCameraSettings(ImportSettingsFilepath);
 
                     // CVBS and network services have no result flag, so they can never mark the
                     // import as failed. When aborted they are simply skipped, and neither appears
@@ -498,6 +497,16 @@ namespace DrameTo.ViewModels
             }
             finally
             {
+                // Still set only when the import threw part way: clear the importing state so the
+                // window can close and the connection watch and live view work again.
+                if (App.ModelServices.ImportInProgress)
+                {
+                    ((MainWindowViewModel)App.WindowManager.MainView.DataContext).SetImportingSettingsFlag(false);
+                    App.ModelServices.ImportInProgress = false;
+                    ((MainWindowViewModel)App.WindowManager.MainView.DataContext).LiveViewButtonEnabled = App.ModelServices.IsCameraConnected;
+                    UserRequestedAbort = false;
+                }
+
                 // The UI is left disabled when the camera is no longer connected, so no further
                 // import or export can start against an unreachable device.
                 if (App.ModelServices.IsCameraConnected)

@@ -420,10 +420,13 @@ namespace DrameTo.ViewModels
             }
             else if (HelperMethods.IsH264(enc))
             {
+                // The level is read first: replacing the list makes the level box write its old
+                // selection back into the settings.
+                int level = StreamSettings.Data[0].VEncLevel;
                 EncLevel1Items = new ObservableCollection<int?>() { 1, 2, 3 };
                 // H.264 keeps the level stored in the settings, except that Baseline is promoted
                 // to Main just below.
-                EncLevel1SelectedItem = StreamSettings.Data[0].VEncLevel; // Set Level to settings' data
+                EncLevel1SelectedItem = level; // Set Level to settings' data
 
                 if (EncLevel1SelectedItem == (int)EncoderLevelDataType.BaselineLevel) // Enforce H264 to use MainLevel
                     EncLevel1SelectedItem = (int)EncoderLevelDataType.MainLevel;
@@ -637,8 +640,9 @@ namespace DrameTo.ViewModels
             }
             else if (HelperMethods.IsH264(enc))
             {
+                int level = StreamSettings.Data[1].VEncLevel;
                 EncLevel2Items = new ObservableCollection<int?>() { 1, 2, 3 };
-                EncLevel2SelectedItem = StreamSettings.Data[1].VEncLevel; // Set Level to settings' data
+                EncLevel2SelectedItem = level; // Set Level to settings' data
 
                 if (EncLevel2SelectedItem == (int)EncoderLevelDataType.BaselineLevel) // Enforce H264 to use MainLevel
                     EncLevel2SelectedItem = (int)EncoderLevelDataType.MainLevel;
@@ -898,8 +902,9 @@ namespace DrameTo.ViewModels
             }
             else if (HelperMethods.IsH264(enc))
             {
+                int level = StreamSettings.Data[2].VEncLevel;
                 EncLevel3Items = new ObservableCollection<int?>() { 1, 2, 3 };
-                EncLevel3SelectedItem = StreamSettings.Data[2].VEncLevel; // Set Level to settings' data
+                EncLevel3SelectedItem = level; // Set Level to settings' data
 
                 if (EncLevel3SelectedItem == (int)EncoderLevelDataType.BaselineLevel) // Enforce H264 to use MainLevel
                     EncLevel3SelectedItem = (int?)EncoderLevelDataType.MainLevel;
@@ -1181,12 +1186,28 @@ namespace DrameTo.ViewModels
 
             // The Toolkit raises the On...Changed handlers only when the new value differs from
             // the current one. Each codec handler runs only when the fetched codec is a different
-            // one.
+            // one. A codec handler resets fps and I-frame interval to the codec's defaults, so the
+            // values the camera reported are put back afterwards.
+            var fetched = StreamSettings.Data.Take(3).Select(d => (d.Fps, d.IfInt)).ToArray();
             Enc1SelectedItem = StreamSettings.Data[0].VEnc;
 
             Enc2SelectedItem = StreamSettings.Data[1].VEnc;
 
             Enc3SelectedItem = StreamSettings.Data[2].VEnc;
+
+            bool guard = suppressStream1FpsGuard;
+            try
+            {
+                suppressStream1FpsGuard = true;
+                for (int i = 0; i < fetched.Length; i++)
+                {
+                    (StreamSettings.Data[i].Fps, StreamSettings.Data[i].IfInt) = fetched[i];
+                }
+            }
+            finally
+            {
+                suppressStream1FpsGuard = guard;
+            }
 
             // Stream 1 resolution is recognised by width alone: 1920 or 1280. Any other width
             // keeps the previous selection.

@@ -302,15 +302,15 @@ namespace DrameTo.ViewModels
 
             try
             {
-                var updateSettings = false;
+                var updateSettings = true;
 
+                // The camera's own list decides what is deleted, not the one cached at the last
+                // fetch; the imported users are added whether or not there was any to delete.
+                await FetchUserPrivilegeSettingsAsync();
                 if (UserPrivilegeSettings.UserList == null) return false;
 
-                // Users are added only when the camera already had at least one user, since
-                // updateSettings is set only here.
                 if (UserPrivilegeSettings.UserList.Count > 0)
                 {
-                    updateSettings = true;
                     App.ModelServices.ImportStatusText = "Deleting current users...";
                     
                     await FetchUserPrivilegeSettingsAsync();

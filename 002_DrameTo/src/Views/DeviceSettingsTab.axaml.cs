@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
+using Avalonia.VisualTree;
 using DrameTo.Controls;
 using DrameTo.ViewModels;
 using System;
@@ -20,6 +21,8 @@ namespace DrameTo.Views
         private ContentControl osdPreviewContentControl;
         private DraggableBorder dateOverlay;
         private DraggableBorder liveViewIndicator;
+
+        private DeviceSettingsTabViewModel? previewVm; // the view model whose preview is shown
 
         private string oldTextControlPort = string.Empty;
         private string oldTextHttpPort = string.Empty;
@@ -72,10 +75,39 @@ namespace DrameTo.Views
                 customOsdOverlayList[i] = this.Find<DraggableBorder>(name) ?? throw new InvalidOperationException(name + " not found.");
             }
 
+            // The live video is a native window drawn over everything in its area, the overlays
+            // too, so the preview is on the page only while the live preview toggle is on (the
+            // overlays are moved with it off). Leaving the page releases it for the next page.
+            AttachedToVisualTree += (s, e) => UpdateOsdPreview();
+            DataContextChanged += (s, e) => UpdateOsdPreview();
+            DetachedFromVisualTree += (s, e) => UpdateOsdPreview();
+
             // A fetch while the OSD preview is not laid out cannot place the overlays (the preview
             // has no size yet), so they are placed from the fetched settings once it has one.
             var osdPreviewPanel = this.Find<Panel>("OSDPreviewPanel") ?? throw new InvalidOperationException("OSDPreviewPanel not found.");
             osdPreviewPanel.SizeChanged += (s, e) => PlaceOverlays();
+        }
+
+        private void UpdateOsdPreview()
+        {
+            var vm = this.IsAttachedToVisualTree() ? DataContext as DeviceSettingsTabViewModel : null;
+
+            if (previewVm != vm)
+            {
+                if (previewVm != null)
+                    previewVm.PropertyChanged -= PreviewVm_PropertyChanged;
+                if (vm != null)
+                    vm.PropertyChanged += PreviewVm_PropertyChanged;
+                previewVm = vm;
+            }
+
+            osdPreviewContentControl.Content = vm?.IsOsdPreviewEnabled == true ? vm.OsdPreviewContentControl : null;
+        }
+
+        private void PreviewVm_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName is nameof(DeviceSettingsTabViewModel.IsOsdPreviewEnabled) or nameof(DeviceSettingsTabViewModel.OsdPreviewContentControl))
+                UpdateOsdPreview();
         }
 
         /// <summary>

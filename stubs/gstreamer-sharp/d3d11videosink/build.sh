@@ -4,6 +4,11 @@
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 out=${1:-$here/../plugins}
+so="$out/libgstd3d11videosink.so"
+# Left alone when up to date, and replaced atomically: running programs scan this folder, and a
+# half-written file would be blacklisted in their shared plugin registry.
+[ "$so" -nt "$here/d3d11videosink.c" ] && exit 0
 mkdir -p "$out"
-gcc -shared -fPIC -O2 -Wall -o "$out/libgstd3d11videosink.so" "$here/d3d11videosink.c" \
+gcc -shared -fPIC -O2 -Wall -o "$so.$$" "$here/d3d11videosink.c" \
   $(pkg-config --cflags --libs gstreamer-1.0 gstreamer-video-1.0)
+mv -f "$so.$$" "$so"

@@ -1,0 +1,63 @@
+using System.Globalization;
+using System.Resources;
+using System.Text.RegularExpressions;
+using Avalonia.Headless.XUnit;
+using DrameTo.Localization;
+
+namespace DrameTo.Tests;
+
+[Collection("camera")]
+public class LocalizationTests
+{
+    [AvaloniaFact]
+    public void SwitchingTheLanguageChangesTheTextAndIsRestoredAtTheNextStart()
+    {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("config").FullName);
+        var vm = Session.Main;
+        var english = vm.LanguageOptions.Single(o => o.Code == "en-US");
+        vm.SelectedLanguage = english;
+        var refresh = LocalizationManager.Instance["Common.Button.Refresh"];
+
+        vm.SelectedLanguage = vm.LanguageOptions.Single(o => o.Code == "ja-JP");
+        try
+        {
+            Assert.NotEqual(refresh, LocalizationManager.Instance["Common.Button.Refresh"]);
+            LocalizationManager.Instance.ChangeCulture(CultureInfo.GetCultureInfo("en-US"));
+
+            var restarted = new ViewModels.MainWindowViewModel();
+
+            Assert.Equal("ja-JP", restarted.SelectedLanguage?.Code);
+            Assert.Equal("ja-JP", LocalizationManager.Instance.CurrentCulture.Name);
+        }
+        finally
+        {
+            vm.SelectedLanguage = english;
+        }
+    }
+
+    [Fact]
+    public void EveryKeyTheCodeAndMarkupUseIsInBothLanguages()
+    {
+        // Resource property names (ErrorMessageResourceName) stand for keys with '_' in place of '.'.
+        var patterns = new[]
+        {
+            @"\{\w+:Localize\s+(?:Key=)?'?(\w+\.[\w.]+)'?\}",
+            @"""((?:View|ViewModel|Converter|Common|Validation|Model|Service)\.[\w.]*\w)""",
+            @"(?:\bL|Instance)\s*[\[(]\s*""([^""]+)""",
+            @"ErrorMessageResourceName\s*=\s*(?:""(?<p>\w+)""|nameof\((?:[\w.]*\.)?(?<p>\w+)\))",
+        };
+        var sources = Directory.EnumerateFiles(Path.Combine(CameraFixture.RepoRoot, "002_DrameTo/src"), "*.*", SearchOption.AllDirectories)
+            .Where(f => f.EndsWith(".cs") || f.EndsWith(".axaml"));
+        var keys = sources.SelectMany(f => patterns.SelectMany(p => Regex.Matches(File.ReadAllText(f), p)))
+            .Select(m => m.Groups["p"].Success ? m.Groups["p"].Value.Replace('_', '.') : m.Groups[1].Value)
+            .ToHashSet();
+        var manager = DrameTo.Resources.Resources.ResourceManager;
+
+        foreach (var culture in new[] { CultureInfo.InvariantCulture, CultureInfo.GetCultureInfo("ja-JP") })
+        {
+            var set = manager.GetResourceSet(culture, true, false)!;
+            Assert.Empty(keys.Where(k => set.GetString(k) == null));
+        }
+        Assert.True(keys.Count > 500);
+    }
+}
