@@ -44,6 +44,7 @@ public static class Session
             return vm;
         }
         await LogoutAsync();
+        App.ModelServices.ClearActionStatus();
         Assert.Empty(await AnsweringDialogs(async () =>
         {
             await Connect(camera, user, password);
@@ -58,6 +59,10 @@ public static class Session
         {
             return;
         }
+        // A login the program started by itself (after a restart) is let finish first: the
+        // connection timer picks a change up within a second.
+        await Task.Delay(1500);
+        await WaitUntil(() => !Main.IsConnecting);
         App.WindowManager.LoginWindow?.Close();
         await Main.LogoutButtonPressedAsync();
         // The main window's connection timer notices the logout and brings back the login dialog.

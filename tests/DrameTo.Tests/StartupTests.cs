@@ -6,12 +6,13 @@ namespace DrameTo.Tests;
 public class StartupTests
 {
     [AvaloniaFact]
-    public void MainWindowOpensWithTheLoginDialogOverIt()
+    public async Task MainWindowOpensWithTheLoginDialogOverIt()
     {
         var vm = Session.Main;
+        await Session.LogoutAsync();
 
         Assert.Same(vm, App.WindowManager.MainView.DataContext);
         Assert.True(App.WindowManager.LoginWindow?.IsVisible);
-        Assert.False(vm.IsMainTabControlEnabled);
+        Assert.False(vm.LiveViewButtonEnabled);
     }
 }
