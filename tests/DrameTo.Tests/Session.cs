@@ -103,7 +103,8 @@ public static class Session
             var windows = OpenWindows(App.WindowManager.MainView).Concat(OpenWindows(App.WindowManager.LiveView));
             foreach (var box in windows.OfType<MessageBox>().ToList())
             {
-                texts.Add(box.FindControl<TextBlock>("Text")!.Text!);
+                var text = box.FindControl<TextBlock>("Text")?.Text;
+                texts.Add(string.IsNullOrEmpty(text) ? box.Title! : text);
                 var choice = box.FindControl<StackPanel>("Buttons")!.Children.OfType<Button>().FirstOrDefault(b => Equals(b.Content, button));
                 if (choice != null)
                     choice.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
