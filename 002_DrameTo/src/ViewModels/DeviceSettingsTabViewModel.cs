@@ -1934,7 +1934,7 @@ namespace DrameTo.ViewModels
 
                         // Set enable status, text, font size and alignment from the UI
                         OSDSettings!.OsdUserParam.CanvasProperList[i].OsdInfoList[0].EnableFlag = OsdOverlays![i].Enabled;
-                        // The date and time overlay's text is only the preview's clock, so the camera keeps its own info.
+                        OSDSettings!.OsdUserParam.CanvasProperList[i].OsdInfoList[0].Info = OsdOverlays![i].Text;
 
                         OSDSettings!.OsdUserParam.CanvasProperList[i].FontHeight = OsdOverlays![i].FontSize;
                         OSDSettings!.OsdUserParam.CanvasProperList[i].FontWidth = OsdOverlays![i].FontSize;
