@@ -111,7 +111,9 @@ public class DeviceSettingsTests(CameraFixture camera)
         Assert.Empty(await Session.AnsweringDialogs(() => vm.ApplyDateTimeButtonPressedAsync(null!)));
         Assert.Equal((true, 1123), (Read(m => m.GetNtpServerSettings()).Enable, Read(m => m.GetNtpServerSettings()).Port));
 
-        await vm.SetCameraTimeToPcTimeButtonPressedAsync(null!);
+        // Pressed while the PC clock shows second 59: the added second carries into the minute.
+        while (!vm.PcTimeStr.EndsWith(":59")) await Task.Delay(100);
+        Assert.Empty(await Session.AnsweringDialogs(() => vm.SetCameraTimeToPcTimeButtonPressedAsync(null!)));
         var t = Read(m => m.GetDeviceTime());
         var camTime = new DateTime(t.Year, t.Month, t.Day, t.Hour, t.Minute, t.Second);
         Assert.InRange((camTime - DateTime.Now).TotalSeconds, -5, 5);

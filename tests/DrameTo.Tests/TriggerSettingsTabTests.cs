@@ -102,7 +102,7 @@ public class TriggerSettingsTests(CameraFixture camera)
     }
 
     [AvaloniaFact]
-    public async Task SelfCleanTimer_ApplyThenRefreshShowsTheCameraSettings_AndRefusesABadInterval()
+    public async Task SelfCleanTimer_ApplyThenRefreshShowsTheCameraSettings_UntickedSlotIsOff_AndRefusesABadInterval()
     {
         var vm = (await Session.LoginAsync(camera)).TriggerSettingsTabVm;
         var status = StatusTexts();
@@ -112,20 +112,23 @@ public class TriggerSettingsTests(CameraFixture camera)
         vm.ScheduledClean1 = new TimeSpan(6, 15, 0);
         vm.ScheduledClean2 = new TimeSpan(12, 0, 0);
         vm.ScheduledClean3 = new TimeSpan(23, 45, 0);
+        (vm.ScheduledClean1Enabled, vm.ScheduledClean2Enabled, vm.ScheduledClean3Enabled) = (true, true, false);
 
         await vm.ApplyTimerSettingsCommand.ExecuteAsync(null);
 
         Assert.Contains(L("ViewModel.TriggerSettingsTabViewModel.Status.TriggerSettingsApplied"), status);
         var onCamera = await HttpServices.FetchSelfCleanSettings(Ip, User, Pswd, camera.HttpPort);
         Assert.True(onCamera.TimedSelfClean && onCamera.ScheduledSelfClean);
-        Assert.Equal((25, 6, 15, 12, 0, 23, 45), (onCamera.TimeInterval, onCamera.TimeOneHours, onCamera.TimeOneMinutes,
+        Assert.Equal((25, 6, 15, 12, 0, -1, -1), (onCamera.TimeInterval, onCamera.TimeOneHours, onCamera.TimeOneMinutes,
             onCamera.TimeTwoHours, onCamera.TimeTwoMinutes, onCamera.TimeThreeHours, onCamera.TimeThreeMinutes));
 
         vm.TimedCleanInput = "99";                    // edited but not applied
         vm.ScheduledClean1 = TimeSpan.Zero;
+        vm.ScheduledClean3Enabled = true;
         await vm.RefreshTimerSettingsCommand.ExecuteAsync(null);
         Assert.Equal("25", vm.TimedCleanInput);
         Assert.Equal(new TimeSpan(6, 15, 0), vm.ScheduledClean1);
+        Assert.Equal((true, true, false), (vm.ScheduledClean1Enabled, vm.ScheduledClean2Enabled, vm.ScheduledClean3Enabled));
         Assert.True(vm.TriggerSettings.TimedSelfClean);
 
         vm.TimedCleanInput = "1441";

@@ -939,10 +939,10 @@ namespace DrameTo.ViewModels
 
             try
             {
-                var date = DateTime.Now.Date;
                 // One second is added, presumably to cover the delay before the camera applies the
-                // time. At 59 seconds the value becomes 60 and is passed on unchanged.
-                DeviceTimeSettings time = new DeviceTimeSettings(date.Year, date.Month, date.Day, CurrPcTime.Hours, CurrPcTime.Minutes, (CurrPcTime.Seconds + 1));
+                // time; AddSeconds carries it into the minute, hour and date.
+                var date = DateTime.Now.AddSeconds(1);
+                DeviceTimeSettings time = new DeviceTimeSettings(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
                 success = await App.ModelServices!.SetDeviceTime(time);
 
                 if (success)

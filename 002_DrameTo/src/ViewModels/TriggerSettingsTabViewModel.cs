@@ -637,12 +637,12 @@ namespace DrameTo.ViewModels
           TriggerSettings.TimeInterval = val;
           // Only Hours and Minutes are copied. Days and seconds of the TimeSpan are dropped, so
           // 1.02:30 is sent as 02:30.
-          TriggerSettings.TimeOneHours = ScheduledClean1.Hours;
-          TriggerSettings.TimeOneMinutes = ScheduledClean1.Minutes;
-          TriggerSettings.TimeTwoHours = ScheduledClean2.Hours;
-          TriggerSettings.TimeTwoMinutes = ScheduledClean2.Minutes;
-          TriggerSettings.TimeThreeHours = ScheduledClean3.Hours;
-          TriggerSettings.TimeThreeMinutes = ScheduledClean3.Minutes;
+          TriggerSettings.TimeOneHours = ScheduledClean1Enabled ? ScheduledClean1.Hours : -1;
+          TriggerSettings.TimeOneMinutes = ScheduledClean1Enabled ? ScheduledClean1.Minutes : -1;
+          TriggerSettings.TimeTwoHours = ScheduledClean2Enabled ? ScheduledClean2.Hours : -1;
+          TriggerSettings.TimeTwoMinutes = ScheduledClean2Enabled ? ScheduledClean2.Minutes : -1;
+          TriggerSettings.TimeThreeHours = ScheduledClean3Enabled ? ScheduledClean3.Hours : -1;
+          TriggerSettings.TimeThreeMinutes = ScheduledClean3Enabled ? ScheduledClean3.Minutes : -1;
         }
       }
 
