@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Layout;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 
@@ -14,6 +15,14 @@ namespace DrameTo.Views
 
             // The login dialog opens over the main window as soon as it is shown.
             Opened += (s, e) => App.WindowManager.OpenLoginWindow();
+
+            // A language change alters the texts, but the window does not always lay them out again
+            // (tab headers kept the previous language's widths), so everything is measured anew.
+            Localization.LocalizationManager.Instance.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Localization.LocalizationManager.CurrentCulture))
+                    Dispatcher.UIThread.Post(() => { foreach (var control in this.GetVisualDescendants().OfType<Layoutable>()) control.InvalidateMeasure(); }, DispatcherPriority.Background);
+            };
         }
 
         /// <summary>
