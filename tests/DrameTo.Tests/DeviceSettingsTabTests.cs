@@ -75,6 +75,13 @@ public class DeviceSettingsTests(CameraFixture camera)
         await vm.RefreshPortSettingsButtonPressedAsync(null!);
         Assert.Equal(camera.ControlPort.ToString(), vm.ControlPort);
 
+        // An edit answered No applies nothing and leaves login usable.
+        vm.HttpPort = (camera.HttpPort + 1).ToString();
+        Assert.Single(await Session.AnsweringDialogs(() => vm.ApplyPortSettingsButtonPressedAsync(null!), "No"));
+        Assert.True(Session.Main.LoginButtonEnabled);
+        Assert.Equal(camera.HttpPort, Read(m => m.GetPortSettings()).Http);
+        await vm.RefreshPortSettingsButtonPressedAsync(null!);
+
         foreach (var port in new[] { (ushort)(camera.ControlPort + 1), camera.ControlPort })
         {
             vm.ControlPort = port.ToString();

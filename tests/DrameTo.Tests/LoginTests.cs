@@ -56,6 +56,15 @@ public class LoginTests(CameraFixture camera)
         await vm.DevInfoTabVm.SetDeviceName(null!);
 
         Assert.Equal("Gate camera", (await App.ModelServices.GetGeneralSettings()).DeviceName);
+
+        // A camera lost before the name is sent: the error is shown and the button comes back.
+        using (var lost = new CameraFixture())
+        {
+            await Session.LoginAsync(lost);
+            await Session.WaitUntil(() => vm.DevInfoTabVm.SetDeviceNameButtonEnabled);
+        }
+        Assert.Single(await Session.AnsweringDialogs(() => vm.DevInfoTabVm.SetDeviceName(null!)));
+        Assert.True(vm.DevInfoTabVm.SetDeviceNameButtonEnabled);
     }
 
     [AvaloniaFact]

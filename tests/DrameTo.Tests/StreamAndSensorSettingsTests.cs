@@ -1,9 +1,14 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Data;
 using Avalonia.Headless.XUnit;
 using BeldaVo;
+using DrameTo.Converters;
 using DrameTo.Helpers;
 using DrameTo.Localization;
+using DrameTo.Models;
 using DrameTo.ViewModels;
 using DrameTo.Views;
 
@@ -76,6 +81,7 @@ public class StreamAndSensorSettingsTests(CameraFixture camera)
         Assert.Equal(before.VEnc, (await App.ModelServices.FetchSelectedStreamSettings()).Data[0].VEnc);
         st.Enc1SelectedItem = 8;                                   // H.265
         Assert.Equal([2], st.EncLevel1Items);
+        Assert.Equal((2, 2), (st.EncLevel1SelectedItem, st.StreamSettings.Data[0].VEncLevel));
         Assert.Equal((500, 12000), (st.MinBps1, st.MaxBps1));
         Assert.True(st.IsBps1InRange);
         await st.RefreshStreamSettingsButtonPressedAsync();        // drop the edits
@@ -160,10 +166,24 @@ public class StreamAndSensorSettingsTests(CameraFixture camera)
     }
 
     [AvaloniaFact]
+    public void ABoundViewFollowsTheSelectedStreamsCodec()
+    {
+        var selected = new SelectedStreamSettings { VEnc = "1", VEncLevel = "0" };
+        var codec = new TextBlock { DataContext = selected, [!TextBlock.TextProperty] = new Binding(nameof(SelectedStreamSettings.VEnc)) };
+        var level = new TextBlock { DataContext = selected, [!TextBlock.TextProperty] = new Binding(nameof(SelectedStreamSettings.VEncLevel)) };
+
+        (selected.VEnc, selected.VEncLevel) = ("8", "2");
+
+        Assert.Equal(("8", "2"), (codec.Text, level.Text));
+    }
+
+    [AvaloniaFact]
     public async Task SensorEditsAreStoredAsTheChangedCodesAndRefreshShowsTheCamera()
     {
         var sv = (await Session.LoginAsync(camera)).SensorSettingsTabVm;
         await sv.RefreshSensorSettingsButtonPressedAsync();
+        // A white-balance label whose binding is not resolved yet is empty.
+        Assert.Null(WhiteBalanceModeConverter.Instance.Convert([AvaloniaProperty.UnsetValue, null], typeof(string), null, CultureInfo.CurrentCulture));
         var view = new SensorSettingsTab { DataContext = sv };
         var window = new Window { Content = view };
         window.Show();

@@ -131,10 +131,36 @@ public class TriggerSettingsTests(CameraFixture camera)
         Assert.Equal((true, true, false), (vm.ScheduledClean1Enabled, vm.ScheduledClean2Enabled, vm.ScheduledClean3Enabled));
         Assert.True(vm.TriggerSettings.TimedSelfClean);
 
+        // An imported file whose slot 3 is off keeps it off on the camera.
+        var imported = await HttpServices.FetchSelfCleanSettings(Ip, User, Pswd, camera.HttpPort);
+        Assert.True(await vm.ImportTriggerSettings(imported));
+        onCamera = await HttpServices.FetchSelfCleanSettings(Ip, User, Pswd, camera.HttpPort);
+        Assert.Equal((6, 15, -1, -1), (onCamera.TimeOneHours, onCamera.TimeOneMinutes, onCamera.TimeThreeHours, onCamera.TimeThreeMinutes));
+
         vm.TimedCleanInput = "1441";
         var shown = await Session.AnsweringDialogs(() => vm.ApplyTimerSettingsCommand.ExecuteAsync(null));
         Assert.Equal([L("ViewModel.TriggerSettingsTabViewModel.Validation.TriggerIntervalOutOfRange")], shown);
         Assert.Equal(25, (await HttpServices.FetchSelfCleanSettings(Ip, User, Pswd, camera.HttpPort)).TimeInterval);
+    }
+
+    [AvaloniaFact]
+    public async Task OldFirmware_LeavesTheSelfCleanScheduleOff_AsTheImportDoes()
+    {
+        var main = await Session.LoginAsync(camera);
+        var general = main.DevInfoTabVm.GeneralCamSettings;
+        var version = general.SoftWareInfo;
+        try
+        {
+            general.SoftWareInfo = "v3.6.0804.1004.272.0.11.12.3005";  // date field 3005: before 31
+            Assert.True(await main.TriggerSettingsTabVm.FetchTriggerSettingsAsync());
+            Assert.False(main.TriggerSettingsTabVm.TimedCleanFeatureEnabled || main.TriggerSettingsTabVm.ScheduledCleanFeatureEnabled);
+        }
+        finally
+        {
+            general.SoftWareInfo = version;
+        }
+        Assert.True(await main.TriggerSettingsTabVm.FetchTriggerSettingsAsync());
+        Assert.True(main.TriggerSettingsTabVm.TimedCleanFeatureEnabled);
     }
 
     [AvaloniaFact]

@@ -99,8 +99,9 @@ public class WhiteBalanceModeConverter : IValueConverter, IMultiValueConverter
             return null;
         }
 
-        // Only the first binding value is used. Any extra values are ignored.
-        int? input = (int?)values[0];
+        // Only the first binding value is used. Any extra values are ignored, and a value that is
+        // not an int (an unset binding) gives no label.
+        int? input = values[0] as int?;
         return Convert(input, targetType, parameter, culture);
     }
 

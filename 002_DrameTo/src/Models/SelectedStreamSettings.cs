@@ -5,11 +5,8 @@ namespace DrameTo.Models
 {
     public class SelectedStreamSettings : ObservableObject
     {
-        /// <summary>
-        /// Only VEnc and VEncLevel raise this event; the other properties change without
-        /// notification.
-        /// </summary>
-        public event PropertyChangedEventHandler? PropertyChanged;
+        // Only VEnc and VEncLevel raise PropertyChanged; the other properties change without
+        // notification.
         public string Chn { get; set; }
         public string Stream { get; set; }
         public string Width { get; set; }
@@ -24,7 +21,7 @@ namespace DrameTo.Models
             set
             {
                 vEncValue = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(VEnc)));
+                OnPropertyChanged(nameof(VEnc));
             }
 
         }
@@ -40,10 +37,7 @@ namespace DrameTo.Models
             set
             {
                 vEncLevelValue = value;
-                if (PropertyChanged != null)
-                {
-                    PropertyChanged(this, new PropertyChangedEventArgs(nameof(VEncLevel)));
-                }
+                OnPropertyChanged(nameof(VEncLevel));
             }
         }
         public string IUnit { get; set; }

@@ -139,8 +139,8 @@ namespace DrameTo.ViewModels
             }
             finally
             {
-                // When an exception is thrown after the button was disabled, success is still
-                // false, so this timer never runs and the button stays disabled.
+                // On success the button is re-enabled after a delay; on an exception it is
+                // re-enabled at once.
                 if (success)
                 {
                     // Use a dispatcher timer to re-enable the button after a delay
@@ -148,6 +148,10 @@ namespace DrameTo.ViewModels
                     {
                         SetDeviceNameButtonEnabled = true;
                     }, TimeSpan.FromSeconds(3));
+                }
+                else
+                {
+                    SetDeviceNameButtonEnabled = true;
                 }
             }
         }

@@ -435,7 +435,11 @@ namespace DrameTo.ViewModels
                 }
 
             }
-            catch { }
+            catch (Exception ex)
+            {
+                log.Error(ex.Message);
+                await ShowErrorAsync(ex, ResolveParentWindow(btn), L("Common.MessageBoxTitle.GeneralError"));
+            }
             finally
             {
                 App.ModelServices!.ReloginCamera = false;
@@ -1306,20 +1310,24 @@ namespace DrameTo.ViewModels
             }
             catch (BeldaVo.UserInputException ex)
             {
+                success = false;
                 log.Error("Port settings user input error detected.");
                 await ShowErrorAsync(ex, parent, L("ViewModel.DeviceSettingsTabViewModel.Title.ApplyPortSettingsError"));
             }
             catch (BeldaVo.FailedToCommunicateException ex)
             {
+                success = false;
                 await ShowErrorAsync(ex, parent, L("ViewModel.DeviceSettingsTabViewModel.Title.ApplyPortSettingsError"));
             }
             catch (BeldaVo.DalsanixException ex)
             {
+                success = false;
                 log.Error(ex.Message);
                 await ShowErrorAsync(ex, parent, L("Common.MessageBoxTitle.CameraError"));
             }
             catch (Exception ex)
             {
+                success = false;
                 log.Error("Error: " + ex.Message);
                 await ShowErrorAsync(ex, parent, L("ViewModel.DeviceSettingsTabViewModel.Title.ApplyPortSettingsError"));
             }
@@ -1337,9 +1345,9 @@ namespace DrameTo.ViewModels
                 var mainWindowVm = GetMainWindowViewModel();
                 if (mainWindowVm != null)
                 {
-                    // After a restart-type port change, login stays disabled while the camera
-                    // comes back up.
-                    if (needsRestart)
+                    // After an applied restart-type port change, login stays disabled while the
+                    // camera comes back up.
+                    if (needsRestart && success)
                         mainWindowVm.LoginButtonEnabled = false;
                     else
                         mainWindowVm.LoginButtonEnabled = true;

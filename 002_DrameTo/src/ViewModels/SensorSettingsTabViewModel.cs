@@ -402,9 +402,12 @@ public partial class SensorSettingsTabViewModel : ViewModelBase
         }
 
         // The settings are re-read even after a failed apply so the tab shows what the camera
-        // really holds. The status text is set regardless of success.
+        // really holds. The status text is set only on success.
         await FetchSensorSettingsAsync();
-        UpdateActionStatusText("ViewModel.SensorSettingsTabViewModel.Status.SensorSettingsImported");
+        if (success)
+        {
+            UpdateActionStatusText("ViewModel.SensorSettingsTabViewModel.Status.SensorSettingsImported");
+        }
         return success;
     }
 

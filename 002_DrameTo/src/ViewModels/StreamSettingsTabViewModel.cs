@@ -371,10 +371,9 @@ namespace DrameTo.ViewModels
             {
                 EncLevel1Items = new ObservableCollection<int?>() { 2 };
                 EncLevel1SelectedItem = (int?)EncoderLevelDataType.HighLevel;
-                // This runs after the HighLevel selection, whose change handler has already
-                // written to Data[0].VEncLevel. Data[0] therefore ends up with 3, whatever value
-                // the handler wrote.
-                StreamSettings.Data[0].VEncLevel = 3;
+                // Written as well, since the change handler does not run when HighLevel was
+                // already selected.
+                StreamSettings.Data[0].VEncLevel = (int)EncoderLevelDataType.HighLevel;
 
                 if (baseCap == null)
                 {
@@ -1578,6 +1577,7 @@ namespace DrameTo.ViewModels
 
             // 60 was set — check WDR on the UI thread, then revert if needed.
             int revertFps = lastNon60Stream1Fps ?? 30;
+            var revertItem = observedStream1Item;
             // The revert is posted to the UI thread because it needs an awaited WDR read and a
             // message box, which cannot run inside a PropertyChanged handler. revertFps is
             // captured before posting, so non-60 changes made while the dialog is open do not
@@ -1613,7 +1613,7 @@ namespace DrameTo.ViewModels
                     // This writes to the item that was observed when the handler ran. If a new
                     // StreamSettings arrived in between, the older item is the one that gets
                     // reverted.
-                    observedStream1Item.Fps = revertFps;
+                    revertItem.Fps = revertFps;
                 }
                 finally
                 {

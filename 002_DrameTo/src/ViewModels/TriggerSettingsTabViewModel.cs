@@ -299,12 +299,15 @@ namespace DrameTo.ViewModels
         var camSoftwareVerElements = camSoftwareVer.Split('.');
         string camBuildNumber = camSoftwareVerElements[2];
         int fwMinYear;
+        // Only the first two characters are compared, as in the import gate.
+        string fwDateMonth = camSoftwareVerElements[8];
+        if (fwDateMonth.Length > 2) fwDateMonth = fwDateMonth.Substring(0, 2);
 
         // The firmware gate reads field index 8 of the dot-split version string, so a version with
         // fewer than 9 fields throws here and the fetch returns false. Only Standard cameras with
         // a parsed value below 31 skip the fetch, and every other case fetches.
         if ((App.ModelServices.CameraType.Id == Constants.DalsanixTypeId.Hisilicon) &&
-          int.TryParse(camSoftwareVerElements[8], out fwMinYear) &&
+          int.TryParse(fwDateMonth, out fwMinYear) &&
           fwMinYear < 31)
         {
           log.Info("Trigger settings fetch not executed - feature not available on camera FW " + camSoftwareVer);
@@ -451,13 +454,11 @@ namespace DrameTo.ViewModels
           log.Info("Importing trigger settings...");
           var portSettings = await App.ModelServices.FetchPortSettings();
 
-          // Fix hours and minutes if set to -1
-          if (settings.TimeOneHours == -1) settings.TimeOneHours = 0;
-          if (settings.TimeOneMinutes == -1) settings.TimeOneMinutes = 0;
-          if (settings.TimeTwoHours == -1) settings.TimeTwoHours = 0;
-          if (settings.TimeTwoMinutes == -1) settings.TimeTwoMinutes = 0;
-          if (settings.TimeThreeHours == -1) settings.TimeThreeHours = 0;
-          if (settings.TimeThreeMinutes == -1) settings.TimeThreeMinutes = 0;
+          // A slot with a negative hour or minute is disabled; it is sent as -1, as the tab
+          // sends an unticked slot.
+          if (settings.TimeOneHours < 0 || settings.TimeOneMinutes < 0) settings.TimeOneHours = settings.TimeOneMinutes = -1;
+          if (settings.TimeTwoHours < 0 || settings.TimeTwoMinutes < 0) settings.TimeTwoHours = settings.TimeTwoMinutes = -1;
+          if (settings.TimeThreeHours < 0 || settings.TimeThreeMinutes < 0) settings.TimeThreeHours = settings.TimeThreeMinutes = -1;
 
           success = await HttpServices.ApplySelfCleanSettingsAsync(App.ModelServices.Login.Ip,
                                           App.ModelServices.Login.Uname,
