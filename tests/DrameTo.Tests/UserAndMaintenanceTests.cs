@@ -121,14 +121,48 @@ public class UserSettingsTests(CameraFixture camera)
     public async Task DeleteAfterTheConfirmationRemovesTheUser()
     {
         var vm = await Session.LoginAsync(camera);
+        AddDirect("gone9", "Gone9#pass", "Operator", "9100000001");
         AddDirect("del9", "Del9#pass", "Operator", "9100000001");
+        AddDirect("next9", "Next9#pass", "Operator", "9100000001");
         await Tab(vm).FetchUserPrivilegeSettingsAsync();
+        App.ModelServices.Model.DeleteUser(CameraUser("gone9"));     // the camera's list changes after the fetch
 
         var texts = await Session.AnsweringDialogs(() => Tab(vm).DeleteUserButtonPressedAsync(Tab(vm).Users.Single(u => u.Username == "del9")), Yes);
 
         Assert.Equal(2, texts.Count);                      // the confirmation, then the result
         Assert.Null(CameraUser("del9"));
+        Assert.NotNull(CameraUser("next9"));
         Assert.DoesNotContain(Tab(vm).Users, u => u.Username == "del9");
+
+        // The built-in admin row is not in the fetched list: it is asked about, then left alone.
+        Assert.Single(await Session.AnsweringDialogs(() => Tab(vm).DeleteUserButtonPressedAsync(Tab(vm).Users[0]), Yes));
+        App.ModelServices.Model.DeleteUser(CameraUser("next9"));
+    }
+
+    [AvaloniaFact]
+    public async Task ModifyKeepsTheGroupAndRightsAcrossALanguageChange()
+    {
+        var vm = await Session.LoginAsync(camera);
+        AddDirect("lang9", "Lang9#pass", "Media user", "9100000001");
+        await Tab(vm).FetchUserPrivilegeSettingsAsync();
+        var modify = new ModifyUserWindowViewModel(Tab(vm).UserPrivilegeSettings.UserList, "lang9");
+        var culture = LocalizationManager.Instance.CurrentCulture;
+
+        LocalizationManager.Instance.ChangeCulture(System.Globalization.CultureInfo.GetCultureInfo("ja-JP"));
+        try
+        {
+            Assert.Equal(L("ViewModel.ModifyUserWindowViewModel.PrivilegeLevel.MediaUser"), modify.SelectedPrivilegeLevel);
+            Assert.Empty(await Session.AnsweringDialogs(() => modify.ApplyButtonPressedAsync(new Button())));
+        }
+        finally
+        {
+            LocalizationManager.Instance.ChangeCulture(culture);
+        }
+
+        var stored = CameraUser("lang9");
+        Assert.Equal("Media user", stored.GroupName);
+        Assert.Equal(["9100000001"], stored.PrivilegeList.Select(p => p.Privilege));
+        App.ModelServices.Model.DeleteUser(stored);
     }
 
     [AvaloniaFact]

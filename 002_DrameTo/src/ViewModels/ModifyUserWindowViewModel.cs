@@ -22,6 +22,7 @@ namespace DrameTo.ViewModels;
 public partial class ModifyUserWindowViewModel : ViewModelBase
 {
     private bool suppressPrivilegeLevelChange;
+    private string selectedPrivilegeLevelKey = string.Empty;
     private Logger log = LogManager.GetCurrentClassLogger();
 
     [ObservableProperty] private int userIndex;
@@ -347,10 +348,9 @@ public partial class ModifyUserWindowViewModel : ViewModelBase
             return;
         }
 
-        // The selection holds a display string in the old language, so it is mapped back to its
-        // key before the labels are rebuilt. This works only if L already returns the new
-        // culture's strings, otherwise the old display text falls through unchanged.
-        var privilegeLevel = GetPrivilegeLevelKey(SelectedPrivilegeLevel);
+        // The selection holds a display string in the old language, which L no longer maps back,
+        // so the key kept when it was selected is used to rebuild the labels.
+        var privilegeLevel = selectedPrivilegeLevelKey;
         UpdateParameters(privilegeLevel);
     }
 
@@ -384,6 +384,8 @@ public partial class ModifyUserWindowViewModel : ViewModelBase
 
     partial void OnSelectedPrivilegeLevelChanged(string value)
     {
+        if (!string.IsNullOrEmpty(value)) selectedPrivilegeLevelKey = GetPrivilegeLevelKey(value);
+
         // Only a selection the user makes on a non-admin account recalculates rights; programmatic
         // updates and an empty value are skipped.
         if (IsAdminUser || suppressPrivilegeLevelChange || string.IsNullOrEmpty(value))

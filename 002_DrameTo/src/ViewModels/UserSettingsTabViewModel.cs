@@ -219,22 +219,18 @@ namespace DrameTo.ViewModels
         }
 
         /// <summary>
-        /// The index is taken from the list as it is before the confirmation; First throws if the
-        /// user is no longer in it.
+        /// The user is looked up by name in the list refetched after the confirmation; First throws,
+        /// and the error is shown, if the user is no longer in it.
         /// </summary>
         [RelayCommand]
         public async Task DeleteUserButtonPressedAsync(UserLineItem userMember)
         {
             var parent = ResolveParentWindow(null);
-            var userIndex = UserPrivilegeSettings.UserList.Select((item, i) => new {Item = item, Index = i})
-                .First(x => x.Item.UserName == userMember.Username).Index;
             var message = $"Are you sure you wish to delete the user \"{userMember.Username}\"?";
 
             if (await MessageBox.Show(parent, message, "Delete User Confirmation",
                     MessageBox.MessageBoxButtons.YesNo) == MessageBox.MessageBoxResult.Yes)
             {
-                // After the refetch the list is a new object, and userIndex still refers to the
-                // position found before it.
                 await FetchUserPrivilegeSettingsAsync();
 
                 // The built-in admin row is never deleted, even after the user confirmed.
@@ -242,6 +238,9 @@ namespace DrameTo.ViewModels
 
                 try
                 {
+                    var userIndex = UserPrivilegeSettings.UserList.Select((item, i) => new {Item = item, Index = i})
+                        .First(x => x.Item.UserName == userMember.Username).Index;
+
                     // Only a return value of 0 counts as deleted; any other value ends silently
                     // with no dialog.
                     if (await Task.Run(() =>
