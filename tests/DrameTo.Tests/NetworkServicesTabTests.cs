@@ -35,6 +35,21 @@ public class NetworkServicesTabTests(CameraFixture camera)
     }
 
     [AvaloniaFact]
+    public async Task PortMappingDialog_AnErrorOnOkIsShownAndTheDialogStaysOpen()
+    {
+        var tab = await Tab();
+        Assert.True(await tab.FetchPortMappingSettingsAsync());
+        var row = tab.PortMappingSettings.PortMappingList[0];
+        Assert.True(await tab.FetchPortMappingSettingsAsync());     // the list is read again: the row is no longer in it
+        var dialog = new ModifyPortMappingItemWindowViewModel(row) { OutPort = "40125" };
+        var closed = false;
+        dialog.OnRequestClose += (_, _) => closed = true;
+
+        Assert.Single(await Session.AnsweringDialogs(() => dialog.OKButtonPressedAsync()));
+        Assert.False(closed);
+    }
+
+    [AvaloniaFact]
     public async Task PortMappingDialog_RefusesEmptyAndNonNumericPort()
     {
         var tab = await Tab();
@@ -69,6 +84,49 @@ public class NetworkServicesTabTests(CameraFixture camera)
         Assert.Single(asked);                               // the confirmation
         Assert.Equal(before, App.ModelServices.Model.GetIpFilterSettings().White_List.Count);
         Assert.Equal(before, tab.IpFilterItems.Count);
+    }
+
+    [AvaloniaFact]
+    public async Task IpFilter_ARuleTheCameraRefusesIsReportedAndAddedOnlyOnceWhenCorrected()
+    {
+        var tab = await Tab();
+        tab.SelectedFilterList = "Black List";
+        Assert.True(await tab.FetchIpFilterSettingsAsync());
+        var before = tab.IpFilterSettings.Black_List.Count;
+        var dialog = new IpFilterRuleWindowViewModel(tab.IpFilterSettings) { StartIp = "010.0.0.1", EndIp = "10.0.0.9" };   // the camera takes no leading zero
+
+        Assert.Single(await Session.AnsweringDialogs(() => dialog.ApplyButtonPressedAsync()));
+        Assert.Single(await Session.AnsweringDialogs(() => dialog.ApplyButtonPressedAsync()));
+        dialog.StartIp = "10.0.0.1";
+        Assert.Empty(await Session.AnsweringDialogs(() => dialog.ApplyButtonPressedAsync()));
+
+        var stored = App.ModelServices.Model.GetIpFilterSettings();
+        Assert.Equal(before + 1, stored.Black_List.Count);
+        Assert.Equal(("10.0.0.1", "10.0.0.9"), (stored.Black_List.Last().Begin, stored.Black_List.Last().End));
+        stored.Black_List.Remove(stored.Black_List.Last());
+        App.ModelServices.Model.SetIpFilterSettings(stored);
+    }
+
+    [AvaloniaFact]
+    public async Task IpFilter_ADeleteTheCameraRefusesShowsTheRuleAgain()
+    {
+        var tab = await Tab();
+        tab.SelectedFilterList = "Black List";
+        var settings = App.ModelServices.Model.GetIpFilterSettings();
+        settings.Black_List.Add(new IpFilterSettings.IpFilterItem { Begin = "10.1.0.1", End = "10.1.0.9" });
+        settings.Black_List.Add(new IpFilterSettings.IpFilterItem { Begin = "10.2.0.1", End = "10.2.0.9" });
+        App.ModelServices.Model.SetIpFilterSettings(settings);
+        Assert.True(await tab.FetchIpFilterSettingsAsync());
+
+        // An edit the camera refuses, and then a delete that sends it again.
+        await Session.AnsweringDialogs(() => new IpFilterRuleWindowViewModel(tab.IpFilterSettings, tab.IpFilterItems[^2]) { StartIp = "010.1.0.1" }.ApplyButtonPressedAsync());
+        await Session.AnsweringDialogs(() => tab.DeleteIpFilterRuleButtonPressed(tab.IpFilterItems[^1]), LocalizationManager.Instance["Common.Button.Yes"]);
+
+        Assert.Equal(LocalizationManager.Instance["ViewModel.NetworkServicesTabViewModel.Status.IpFilterSettingsApplyFailed"], App.ModelServices.ActionStatusText);
+        Assert.Equal(["10.1.0.1", "10.2.0.1"], tab.IpFilterItems.TakeLast(2).Select(i => i.Begin));
+        settings.Black_List.RemoveAt(settings.Black_List.Count - 1);
+        settings.Black_List.RemoveAt(settings.Black_List.Count - 1);
+        App.ModelServices.Model.SetIpFilterSettings(settings);
     }
 
     [AvaloniaFact]

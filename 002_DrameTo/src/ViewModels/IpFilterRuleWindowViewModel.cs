@@ -128,6 +128,8 @@ namespace DrameTo.ViewModels
             // Disabled before the first await and re-enabled in finally, so a double click cannot
             // start two saves, and the button comes back on every path, including exceptions.
             IsApplyButtonEnabled = false;
+            IpFilterSettings.IpFilterItem? newRule = null;
+            var saved = false;
             try
             {
                 if (IsUserEntryValidated())
@@ -137,7 +139,7 @@ namespace DrameTo.ViewModels
                         if (IsNewRule)
                         {
                             Settings.White_List.Add(
-                                new IpFilterSettings.IpFilterItem { Begin = StartIp, End = EndIp, Description = Desc });
+                                newRule = new IpFilterSettings.IpFilterItem { Begin = StartIp, End = EndIp, Description = Desc });
                         }
                         else
                         {
@@ -151,7 +153,7 @@ namespace DrameTo.ViewModels
                         if (IsNewRule)
                         {
                             Settings.Black_List.Add(
-                                new IpFilterSettings.IpFilterItem { Begin = StartIp, End = EndIp, Description = Desc });
+                                newRule = new IpFilterSettings.IpFilterItem { Begin = StartIp, End = EndIp, Description = Desc });
                         }
                         else
                         {
@@ -162,10 +164,11 @@ namespace DrameTo.ViewModels
                     }
 
                     // The rule is written into the in-memory Settings lists before this call. If
-                    // the camera returns anything other than 0, those local changes stay, the
-                    // window stays open, and no message is shown.
+                    // the camera returns anything other than 0, the window stays open and says so,
+                    // and a new rule is taken out again below, so another attempt adds it once.
                     if (await Task.Run(() => App.ModelServices.Model.SetIpFilterSettings(Settings) == 0))
                     {
+                        saved = true;
                         // Fetches the settings again after the save and only then rebuilds the
                         // grid, so the grid shows what the camera now holds rather than the local
                         // copy.
@@ -177,6 +180,13 @@ namespace DrameTo.ViewModels
                         // Asks the view to close only after a successful save and refresh. On a
                         // failure or an exception the dialog stays open so the operator can retry.
                         OnRequestClose?.Invoke(this, EventArgs.Empty);
+                    }
+                    else
+                    {
+                        await MessageBox.Show(App.WindowManager.MainView!,
+                                              L("ViewModel.NetworkServicesTabViewModel.Status.IpFilterSettingsApplyFailed"),
+                                              L("Common.MessageBoxTitle.CameraError"),
+                                              MessageBox.MessageBoxButtons.Ok);
                     }
                 }
             }
@@ -212,6 +222,8 @@ namespace DrameTo.ViewModels
             }
             finally
             {
+                if (!saved && newRule != null)
+                    (IsWhiteList ? Settings.White_List : Settings.Black_List).Remove(newRule);
                 IsApplyButtonEnabled = true;
             }
         }

@@ -89,13 +89,14 @@ namespace DrameTo.ViewModels
             {
                 if (IsValidUserInput())
                 {
+                    // The entry is written back first, so an item no longer in the list throws
+                    // before it is changed; it is the same instance, so the list sees the changes.
+                    ((MainWindowViewModel)App.WindowManager.MainView.DataContext).NetworkServicesTabVm.PortMappingSettings.PortMappingList[Index] = Item;
                     Item.Enable = IsEnabled;
                     // OutPortInt is set only by a successful IsValidUserInput call just before, so
                     // it holds the parsed value.
                     Item.OutPort = OutPortInt;
-                    ((MainWindowViewModel)App.WindowManager.MainView.DataContext).NetworkServicesTabVm.PortMappingSettings.PortMappingList[Index] = Item;
 
-                    // The entry is written back before closing, so listeners see the updated list.
                     OnRequestClose?.Invoke(this, EventArgs.Empty);
                 }
             }
@@ -104,8 +105,10 @@ namespace DrameTo.ViewModels
                 log.Error(ex.Message);
                 await Views.MessageBox.Show(w, ex.Message, L("Common.MessageBoxTitle.UserInputError"), Views.MessageBox.MessageBoxButtons.Ok);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                log.Error(ex.Message);
+                await Views.MessageBox.Show(w, ex.Message, L("Common.MessageBoxTitle.GeneralError"), Views.MessageBox.MessageBoxButtons.Ok);
             }
             finally
             {

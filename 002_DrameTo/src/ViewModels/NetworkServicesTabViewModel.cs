@@ -416,6 +416,13 @@ namespace DrameTo.ViewModels
                         MainWindowViewModel mainViewModel = (MainWindowViewModel)App.WindowManager.MainView.DataContext;
                         mainViewModel.NetworkServicesTabVm.UpdateIpFilterGrid();
                     }
+                    else
+                    {
+                        // A refused delete reads the camera's list back, as a failed apply does,
+                        // so the rule removed locally is shown and kept again.
+                        UpdateActionStatusText("ViewModel.NetworkServicesTabViewModel.Status.IpFilterSettingsApplyFailed");
+                        await FetchIpFilterSettingsAsync();
+                    }
                 }
                 catch (FailedToCommunicateException ex)
                 {
