@@ -24,6 +24,7 @@ namespace DrameTo.ViewModels
     public partial class AddUserWindowViewModel : LocalizedObservableValidator
     {
         private Logger log = LogManager.GetCurrentClassLogger();
+        private string selectedLevelKey = string.Empty;
         
         [ObservableProperty]
         private bool addUserSuccess;
@@ -286,6 +287,7 @@ namespace DrameTo.ViewModels
         /// </summary>
         partial void OnPrivilegeLevelChanged(string value)
         {
+            if (!string.IsNullOrEmpty(value)) selectedLevelKey = GetPrivilegeLevelKey(value);
             UpdatePrivilegeList();
         }
 
@@ -297,8 +299,11 @@ namespace DrameTo.ViewModels
                 return;
 
             // The options are rebuilt on every read, so raising this notification is enough to
-            // make the combo box show the new language.
+            // make the combo box show the new language. The chosen level still holds the old
+            // language's label, so it is replaced by the new label of the key kept at the choice.
+            var levelKey = selectedLevelKey;
             OnPropertyChanged(nameof(PrivilegeLevelOptions));
+            PrivilegeLevel = PrivilegeLevelOptions.Find(o => GetPrivilegeLevelKey(o) == levelKey) ?? PrivilegeLevel;
             // Rebuilds the privilege names and descriptions in the new language. This also resets
             // the ticks.
             UpdatePrivilegeList();

@@ -447,9 +447,10 @@ public partial class NetworkServicesTab : UserControl
             },
         });
 
+        using var iconStream = AssetLoader.Open(new Uri("avares://DrameTo/Assets/Images/show_password_white.png"));
         button.Content = new Image
         {
-            Source = new Bitmap(AssetLoader.Open(new Uri("avares://DrameTo/Assets/Images/show_password_white.png"))),
+            Source = new Bitmap(iconStream),
             Stretch = Stretch.Uniform,
         };
 

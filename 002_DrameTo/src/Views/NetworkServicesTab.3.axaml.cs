@@ -174,7 +174,8 @@ namespace DrameTo.Views
                 image.MinHeight = 27;
                 image.Margin = new Thickness(0, 0, 0, 0);
                 image.HorizontalAlignment = HorizontalAlignment.Center;
-                image.Source = new Bitmap(AssetLoader.Open(new Uri("avares://DrameTo/Assets/Images/edit_small.png")));
+                using (var iconStream = AssetLoader.Open(new Uri("avares://DrameTo/Assets/Images/edit_small.png")))
+                    image.Source = new Bitmap(iconStream);
                 image.Stretch = Stretch.Uniform;
 
                 return border;
@@ -225,6 +226,7 @@ namespace DrameTo.Views
 
             private static Button CreateRowButton(IServiceProvider prov, string commandPath, string icon)
             {
+                using var iconStream = AssetLoader.Open(new Uri("avares://DrameTo/Assets/Images/" + icon));
                 var button = new Button
                 {
                     Width = 20,
@@ -237,7 +239,7 @@ namespace DrameTo.Views
                     Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
                     Content = new Image
                     {
-                        Source = new Bitmap(AssetLoader.Open(new Uri("avares://DrameTo/Assets/Images/" + icon))),
+                        Source = new Bitmap(iconStream),
                         Stretch = Stretch.Uniform
                     }
                 };
