@@ -245,6 +245,18 @@ public class MaintenanceTests(CameraFixture camera)
     });
 
     [AvaloniaFact]
+    public Task AFactoryResetThatFailsLeavesTheTabEnabled() => OnOwnCamera(async (own, vm) =>
+    {
+        App.ModelServices.Model.Disconnect();         // the camera session is gone before the reset
+
+        var texts = await Session.AnsweringDialogs(() => vm.MaintenanceTabVm.FactoryResetButtonPressedAsync(null!), Yes);
+
+        Assert.Equal(2, texts.Count);                 // the confirmation, then the error
+        Assert.True(vm.MaintenanceTabVm.IsUiEnabled);
+        App.WindowManager.LoginWindow?.Close();
+    });
+
+    [AvaloniaFact]
     public Task FirmwareUpdateRefusesAnEmptyPathAndAnEmptyFileAndInstallsARealOne() => OnOwnCamera(async (own, vm) =>
     {
         var tab = vm.MaintenanceTabVm;
@@ -260,6 +272,18 @@ public class MaintenanceTests(CameraFixture camera)
 
         Assert.Equal([L("ViewModel.MaintenanceTabViewModel.Message.FirmwareUploadWarning")], texts);
         Assert.True(App.ModelServices.IsCameraConnected && App.ModelServices.Model.IsConnected());
+
+        // The CGI upload keeps the UI thread free while it waits for the camera.
+        var upload = HttpServices.UploadFwMultipart(CameraFixture.Ip, CameraFixture.User, CameraFixture.Password, tab.FwUpdatePath, own.HttpPort);
+        var longest = TimeSpan.Zero;
+        for (var last = DateTime.UtcNow; !upload.IsCompleted; last = DateTime.UtcNow)
+        {
+            await Task.Delay(50);
+            longest = DateTime.UtcNow - last > longest ? DateTime.UtcNow - last : longest;
+        }
+        Assert.True(await upload);
+        Assert.True(longest < TimeSpan.FromSeconds(2), $"UI thread held for {longest}");
+        App.WindowManager.CloseProgressBarWindow();
         File.Delete(tab.FwUpdatePath);
     });
 
@@ -318,6 +342,27 @@ public class MaintenanceTests(CameraFixture camera)
         model.DeleteUser(kept);
     }
 
+    [AvaloniaFact]
+    public async Task ExportWorksForACameraWithAShortSoftwareVersion()
+    {
+        var vm = await Session.LoginAsync(camera);
+        var general = vm.DevInfoTabVm.GeneralCamSettings;
+        var version = general.SoftWareInfo;
+        general.SoftWareInfo = "v3.6.0804.1004";
+        var settings = new SettingsManagementWindowViewModel { ExportSettingsFilepath = Directory.CreateTempSubdirectory().FullName };
+        try
+        {
+            var texts = await Session.AnsweringDialogs(() => settings.ExportButtonPressedAsync(null!));
+
+            Assert.Equal(L("Common.Message.ExportedCameraSettings"), texts.Last());
+            Assert.Single(Directory.GetFiles(settings.ExportSettingsFilepath));
+        }
+        finally
+        {
+            general.SoftWareInfo = version;
+        }
+    }
+
     [Fact]
     public void ImportCameraSettingsRefusesFilesThatAreNotSettingsFiles()
     {
@@ -348,6 +393,16 @@ public class MaintenanceTests(CameraFixture camera)
         Assert.Equal(L("View.SettingsManagementWindow.Msg_NotSettingsFile"), texts.Last());
         Assert.False(vm.IsImportingSettings || App.ModelServices.ImportInProgress);
         Assert.True(settings.IsUiEnabled);
+
+        // A network group with no entries throws part way: the OSD preview the import stopped comes back.
+        File.WriteAllText(settings.ImportSettingsFilepath, "{\"NetworkSettings\": {\"Data\": []}}");
+        settings.IsImportCvbsSettingsRequested = settings.IsImportStreamSettingsRequested = settings.IsImportSensorSettingsRequested = settings.IsImportTriggerSettingsRequested = false;
+        settings.IsImportDeviceTimeSettingsRequested = settings.IsImportOsdSettingsRequested = settings.IsImportNetworkServiceSettingsRequested = false;
+        settings.IsImportUserSettingsRequested = settings.IsImportPortSettingsRequested = false;
+        Assert.True(vm.DeviceSettingsTabVm.IsOSDPreviewActive);
+        Assert.Equal(2, (await Session.AnsweringDialogs(() => settings.ImportSettingsButtonPressedAsync(null!), Yes)).Count);
+        Assert.False(vm.IsImportingSettings || App.ModelServices.ImportInProgress);
+        Assert.True(vm.DeviceSettingsTabVm.IsOSDPreviewActive);
         File.Delete(settings.ImportSettingsFilepath);
     }
 
@@ -378,7 +433,8 @@ public class MaintenanceTests(CameraFixture camera)
         {
             var import = wvm.ImportSettingsButtonPressedAsync(null!);
             await Session.WaitUntil(() => wvm.ImportSettingsStatus == restarting);
-            window.Close();                            // asks, and Yes aborts
+            App.WindowManager.CloseSettingsManagementWindow();   // asks, and Yes aborts
+            Assert.Same(window, App.WindowManager.SettingsManagementWindow);   // still open while it asks
             await import;
         }, Yes);
 

@@ -455,10 +455,11 @@ namespace DrameTo.Models
             };
 
             // Set callback method to close the window.
+            // The field is cleared by the Closed handler, so it stays set while a close is
+            // cancelled to ask about a running import.
             ((SettingsManagementWindowViewModel)settingsManagementWindow.DataContext).OnRequestClose += (s, e) =>
             {
                 settingsManagementWindow.Close();
-                settingsManagementWindow = null;
             };
 
             settingsManagementWindow.ShowDialog(MainView);
@@ -473,7 +474,6 @@ namespace DrameTo.Models
             if (settingsManagementWindow != null)
             {
                 settingsManagementWindow.Close();
-                settingsManagementWindow = null;
             }
         }
 

@@ -208,8 +208,9 @@ namespace DrameTo.Services
                     Thread.Sleep(100);
                 }
             });
-            // Wait 5 seconds before reporting completion.
-            Thread.Sleep(5000);
+            // Wait 5 seconds before reporting completion, then close the connection.
+            await Task.Delay(5000);
+            sender.Close();
             return true;
         }
 
@@ -322,12 +323,13 @@ namespace DrameTo.Services
             // IPAddress.Parse accepts only a literal address, so a host name throws here. The
             // socket is IPv4-only.
             IPEndPoint ip_end_point = new IPEndPoint(IPAddress.Parse(ip), port);
+            sender?.Close();
             sender = new Socket(
                 AddressFamily.InterNetwork,
                 SocketType.Stream,
                 ProtocolType.IP);
-            // Connect is synchronous and replaces the static socket without closing the earlier
-            // one; concurrent uploads would share this field.
+            // Connect is synchronous and replaces the static socket after closing the earlier one
+            // (left open when an upload threw); concurrent uploads would share this field.
             sender.Connect(ip_end_point);
         }
         #endregion

@@ -143,6 +143,7 @@ public partial class MainWindowViewModel : ViewModelBase
     private bool loginButtonEnabled;
 
     private bool isLogoutRequested = false;
+    private bool isLoggedOutByUser = false;
 
     /// <summary>
     /// Keeps the Live View button tied to the permission; the logout handler then disables it again
@@ -183,6 +184,8 @@ public partial class MainWindowViewModel : ViewModelBase
 
                 // ログアウト実行（ここで例外が出れば UpdateActionStatusText は行われない）
                 await App.ModelServices.DisconnectCam().ConfigureAwait(true);
+                // 次回の接続確認で「接続切断」と報告しないためのフラグ
+                isLoggedOutByUser = true;
 
                 // ログアウト成功
                 UpdateActionStatusText("ViewModel.MainWindowViewModel.Status.LoggedOut");
@@ -214,13 +217,19 @@ public partial class MainWindowViewModel : ViewModelBase
             // ログ書き出しボタン等の即時無効化
             MaintenanceTabVm.IsLogExportEnabled = false;
         }
-        catch (DalsanixException)
+        catch (DalsanixException ex)
         {
-            // ログアウト失敗 → 状態を更新しない
+            // ログアウト失敗 → 状態を更新せず，エラーを表示してボタンを戻す
+            await ShowErrorAsync(ex, ResolveParentWindow(null), L("Common.MessageBoxTitle.CameraError")).ConfigureAwait(true);
+            LiveViewButtonEnabled = LiveViewPermitted;
+            LoginButtonEnabled = true;
         }
-        catch (Exception)
+        catch (Exception ex)
         {
             // その他のログアウト関連例外 → 同上
+            await ShowErrorAsync(ex, ResolveParentWindow(null), L("Common.MessageBoxTitle.GenericError")).ConfigureAwait(true);
+            LiveViewButtonEnabled = LiveViewPermitted;
+            LoginButtonEnabled = true;
         }
         finally
         {
@@ -524,6 +533,7 @@ public partial class MainWindowViewModel : ViewModelBase
                     if (!await FetchAllCameraSettings().ConfigureAwait(true))
                     {
                         LoginButtonEnabled = true;
+                        UpdateTabControlEnable();
                         return false;
                     }
 
@@ -564,12 +574,17 @@ public partial class MainWindowViewModel : ViewModelBase
                         SysMaintenancePermitted = false;
                         MaintenanceTabVm.IsLogExportEnabled = false;
 
-                        this.UpdateActionStatusText("ViewModel.MainWindowViewModel.Status.CameraConnectionLost");
-                        this.log.Warn("Camera connection lost.");
+                        // ユーザーのログアウトによる切断は「接続切断」と報告しない
+                        if (!isLoggedOutByUser)
+                        {
+                            this.UpdateActionStatusText("ViewModel.MainWindowViewModel.Status.CameraConnectionLost");
+                            this.log.Warn("Camera connection lost.");
+                        }
 
                         // ログインウィンドウを再表示
                         App.WindowManager.OpenLoginWindow();
                     }
+                    isLoggedOutByUser = false;
                 }
             
                 // UI更新はログイン成功 または ログアウト成功時

@@ -172,9 +172,6 @@ namespace DrameTo.ViewModels
                     log.Info("Factory reset success.");
                     await App.ModelServices.ReconnectCamera();
                     await (App.WindowManager.MainView?.SwitchTabs(targetTabIndex: 0) ?? Task.CompletedTask);
-                    // IsUiEnabled is restored only on this success path. After a failed reset or
-                    // an exception, this method leaves the tab disabled.
-                    IsUiEnabled = true;
                 }
             }
             catch (BeldaVo.FailedToCommunicateException ex)
@@ -194,6 +191,7 @@ namespace DrameTo.ViewModels
             }
             finally
             {
+                IsUiEnabled = true;
                 App.ModelServices.RestartingCamera = false;
                 SetMainWindowBusy(false);
                 var vm = GetMainWindowViewModel();

@@ -312,8 +312,7 @@ namespace DrameTo.ViewModels
                     }
 
                     // Port settings come before network settings so both are applied within the
-                    // same session. The failure report below has no entry for port settings, so a
-                    // port failure shows only the generic failure header with no item named.
+                    // same session.
                     if (IsImportPortSettingsRequested)
                     {
                         if (UserRequestedAbort)
@@ -407,6 +406,12 @@ namespace DrameTo.ViewModels
                             importStatusLogMessage += " [User Settings]";
                         }
 
+                        if (!portSettingsImported)
+                        {
+                            statusStrLong += string.Format(L("ViewModel.SettingsManagementWindowViewModel.Message.ImportFailedItemFormat"), L("View.ImportSettingsOptionsWindow.Lbl_PortSettings"));
+                            importStatusLogMessage += " [Port Settings]";
+                        }
+
                         if (!networkSettingsImported)
                         {
                             statusStrLong += string.Format(L("ViewModel.SettingsManagementWindowViewModel.Message.ImportFailedItemFormat"), L("Common.Label.NetworkSettings"));
@@ -458,9 +463,8 @@ namespace DrameTo.ViewModels
                     }
                     IsWaiting = false;
 
-                    // The abort request is cleared only on this path, so the next import starts
-                    // without it. If the import throws, the request stays set, and the next import
-                    // skips every group.
+                    // The abort request is cleared here, so the next import starts without it. If
+                    // the import throws, finally clears it.
                     if (UserRequestedAbort)
                     {
                         ((MainWindowViewModel)App.WindowManager.MainView.DataContext).CameraActionRequested = false;
@@ -498,13 +502,22 @@ namespace DrameTo.ViewModels
             finally
             {
                 // Still set only when the import threw part way: clear the importing state so the
-                // window can close and the connection watch and live view work again.
+                // window can close and the connection watch and live view work again, and bring
+                // back the live view and OSD preview the import stopped.
                 if (App.ModelServices.ImportInProgress)
                 {
                     ((MainWindowViewModel)App.WindowManager.MainView.DataContext).SetImportingSettingsFlag(false);
                     App.ModelServices.ImportInProgress = false;
                     ((MainWindowViewModel)App.WindowManager.MainView.DataContext).LiveViewButtonEnabled = App.ModelServices.IsCameraConnected;
                     UserRequestedAbort = false;
+                    if (App.ModelServices.IsCameraConnected)
+                    {
+                        ((MainWindowViewModel)App.WindowManager.MainView.DataContext).DeviceSettingsTabVm.StartOSDPreview();
+                        if (liveViewWasOpen)
+                        {
+                            App.WindowManager.OpenLiveViewWindow();
+                        }
+                    }
                 }
 
                 // The UI is left disabled when the camera is no longer connected, so no further
@@ -578,7 +591,7 @@ namespace DrameTo.ViewModels
 
                     TriggerSettings? triggerSettings = null;
                     // Software versions 31 and above support self-clean
-                    string SOFTwareFormat = ((MainWindowViewModel)App.WindowManager.MainView.DataContext).DevInfoTabVm.GeneralCamSettings.SoftWareInfo.Split('.')?[8] ?? string.Empty;
+                    string SOFTwareFormat = ((MainWindowViewModel)App.WindowManager.MainView.DataContext).DevInfoTabVm.GeneralCamSettings.SoftWareInfo.Split('.').ElementAtOrDefault(8) ?? string.Empty;
                     string temp = SOFTwareFormat;
 
                     if (SOFTwareFormat.Length > 2)
