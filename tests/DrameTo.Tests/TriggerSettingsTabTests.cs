@@ -154,6 +154,8 @@ public class TriggerSettingsTests(CameraFixture camera)
             general.SoftWareInfo = "v3.6.0804.1004.272.0.11.12.3005";  // date field 3005: before 31
             Assert.True(await main.TriggerSettingsTabVm.FetchTriggerSettingsAsync());
             Assert.False(main.TriggerSettingsTabVm.TimedCleanFeatureEnabled || main.TriggerSettingsTabVm.ScheduledCleanFeatureEnabled);
+            general.SoftWareInfo = "v3.6.0804.1004";  // no date field: the import skips, as the export does
+            Assert.Empty(await Session.AnsweringDialogs(async () => Assert.True(await main.TriggerSettingsTabVm.ImportTriggerSettings(new TriggerSettings()))));
         }
         finally
         {

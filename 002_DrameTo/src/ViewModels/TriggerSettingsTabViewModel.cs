@@ -437,9 +437,8 @@ namespace DrameTo.ViewModels
       {
         string camSoftwareVer = ((MainWindowViewModel)App.WindowManager.MainView.DataContext).DevInfoTabVm.GeneralCamSettings.SoftWareInfo;
 
-        // Index 8 throws IndexOutOfRange on a short version string, because ?. guards only a null
-        // array, not its length. The exception is caught below.
-        string fwDate = camSoftwareVer.Split('.')?[8] ?? string.Empty;
+        // A short version string gives an empty date, which fails the gate below.
+        string fwDate = camSoftwareVer.Split('.').ElementAtOrDefault(8) ?? string.Empty;
         string fwDateMonth = fwDate;
         // Only the first two characters are compared. For example, "3105" gives "31", which passes
         // the >= 31 gate.
