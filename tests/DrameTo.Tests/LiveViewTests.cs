@@ -25,6 +25,10 @@ public class LiveViewTests(CameraFixture camera)
     [DllImport("libX11.so.6")] private static extern IntPtr XCreateSimpleWindow(IntPtr display, IntPtr parent, int x, int y, uint width, uint height, uint border, ulong borderColor, ulong background);
     [DllImport("libX11.so.6")] private static extern int XMapWindow(IntPtr display, IntPtr window);
     [DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
+    [DllImport("libgstreamer-1.0.so.0")] private static extern IntPtr gst_registry_get();
+    [DllImport("libgstreamer-1.0.so.0")] private static extern IntPtr gst_registry_lookup_feature(IntPtr registry, string name);
+    [DllImport("libgstreamer-1.0.so.0")] private static extern void gst_registry_remove_feature(IntPtr registry, IntPtr feature);
+    [DllImport("libgstreamer-1.0.so.0")] private static extern bool gst_registry_add_feature(IntPtr registry, IntPtr feature);
 
     /// <summary>
     /// A mapped 640x480 X window, as the live view's NativeControlHost gives one. (With no handle
@@ -97,6 +101,21 @@ public class LiveViewTests(CameraFixture camera)
             Assert.False(await Reaches(client, RTSPClientStates.Connected, 15000));
         }
         finally { Stop(client); }
+    }
+
+    [Fact]
+    public void AMissingVideoSinkPluginLeavesTheClientDisconnected()
+    {
+        IntPtr registry = gst_registry_get(), sink = gst_registry_lookup_feature(registry, "d3d11videosink");
+        Assert.NotEqual(IntPtr.Zero, sink); // GST_PLUGIN_PATH unset?
+        gst_registry_remove_feature(registry, sink); // as on a machine without the plugin
+        try
+        {
+            var client = new RTSPGStreamerClient(RTSPPipelineType.H264);
+            client.Connect(CameraFixture.Ip, (ushort)camera.RtspPort, CameraFixture.User, CameraFixture.Password, 1, Window.Value);
+            Assert.Equal(RTSPClientStates.Disconnected, client.ClientState);
+        }
+        finally { gst_registry_add_feature(registry, sink); }
     }
 
     [Fact]

@@ -246,18 +246,18 @@ namespace DrameTo.LiveView
             videoqueue0 = ElementFactory.Make("queue", "videoqueue0");
             // Leaky 2 drops the oldest buffers when full, so a stalled sink shows the newest
             // frames rather than a backlog.
-            videoqueue0["leaky"] = 2;
+            videoqueue0?["leaky"] = 2;
             // 100000000 ns is 100 ms. With zero buffer and byte limits, time is the only cap on
             // the queue.
-            videoqueue0["max-size-time"] = 100000000UL;
-            videoqueue0["max-size-buffers"] = 0;
-            videoqueue0["max-size-bytes"] = 0;
+            videoqueue0?["max-size-time"] = 100000000UL;
+            videoqueue0?["max-size-buffers"] = 0;
+            videoqueue0?["max-size-bytes"] = 0;
             videoconvert0 = ElementFactory.Make("videoconvert", "videoconvert0");
             videoSink = ElementFactory.Make("d3d11videosink", "d3d11videosink");
             // With sync off, frames are drawn on arrival without clock pacing. With async off, the
             // sink does not hold back the state change waiting for preroll.
-            videoSink["sync"] = false;
-            videoSink["async"] = false;
+            videoSink?["sync"] = false;
+            videoSink?["async"] = false;
 
             // Validate the pipeline elements were created correctly
             if (rtspSrc == null || watchdog == null || depay == null || parse == null ||
