@@ -18,6 +18,7 @@ using BraneTia;
 using DrameTo.Controls;
 using DrameTo.ViewModels;
 using DrameTo.Views;
+using Newtonsoft.Json.Linq;
 
 namespace DrameTo.Tests;
 
@@ -52,6 +53,9 @@ public class DeviceSettingsTests(CameraFixture camera)
     {
         var vm = await LoginAsync();
         await vm.RefreshNetworkSettingsButtonPressedAsync();
+        var sent = ((JObject)JObject.Parse(vm.NetworkSettings!.Serialize())["data"]![0]!).Properties().Select(p => p.Name).ToList();
+        Assert.Contains("ipproto", sent);       // the request names the field as the camera does,
+        Assert.DoesNotContain("Ipproto", sent); // without the C# name beside it
         vm.NetworkSettings!.Data[0].Dns1 = "127.0.0.63";
         Assert.Empty(await Session.AnsweringDialogs(() => vm.ApplyNetworkSettingsButtonPressedAsync(null!)));
         Assert.Equal("127.0.0.63", Read(m => m.GetNetworkSettings(1)).Data[0].Dns1);

@@ -49,6 +49,11 @@ public class UserSettingsTests(CameraFixture camera)
         Assert.Equal(("admin", "SuperAdmin", true), (Tab(vm).Users[0].Username, Tab(vm).Users[0].Groups, Tab(vm).Users[0].ViewOnly));
         var row = Tab(vm).Users.Single(u => u.Username == "lister");
         Assert.Equal(("Media user", false), (row.Groups, row.ViewOnly));
+        // serialized for the camera, the list carries the camera's key names only
+        var sent = JObject.Parse(App.ModelServices.Model.GetUserPrivilegeSettings().Serialize());
+        Assert.Equal(["camera_id", "ptz_id", "type", "user_list"], sent.Properties().Select(p => p.Name).Order(StringComparer.Ordinal));
+        Assert.Equal(["desc", "group_name", "lock_flag", "lock_time", "multi_login_flag", "password", "privilege_list", "user_name"],
+            ((JObject)sent["user_list"]![0]!).Properties().Select(p => p.Name).Order(StringComparer.Ordinal));
         App.ModelServices.Model.DeleteUser(CameraUser("lister"));
     }
 

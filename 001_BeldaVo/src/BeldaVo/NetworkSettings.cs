@@ -48,7 +48,7 @@ public partial class NetworkSettings : ObservableValidator
 
         // Matching uses string.Equals, which is exact and case-sensitive. An entry must match the
         // emitted property name character for character, or that property stays in the output.
-        string[] attrToRemove = ["Ip", "Dhcp", "Netmask", "Gw", "Dns1", "Dns2", "Netid", "Worktype", "ipproto"];
+        string[] attrToRemove = ["Ip", "Dhcp", "Netmask", "Gw", "Dns1", "Dns2", "Netid", "Worktype", "Ipproto"];
         // The first ToList snapshots the tokens so removal does not change the tree while
         // Descendants is still walking it.
         json.Descendants()

@@ -32,9 +32,11 @@ namespace BeldaVo  // Keep a wrapper namespace for isolation purposes.
             // This uses the default JsonSerializer, not CameraSettings.SerializerSettings, so
             // serializer options applied in FromJson are not applied on this path.
             JObject jo = JObject.FromObject(this);
-            // Matching below is exact and case-sensitive on the JSON property names declared by
-            // the JsonProperty attributes, not on the C# property names.
-            string[] attrToRemove = { "type", "camera_id", "ptz_id", "user_list" };
+            // FromObject writes each field under its JsonProperty name and again under the C#
+            // property name the toolkit generates. Matching below is exact and case-sensitive on
+            // those C# names, so only the device's names are left.
+            string[] attrToRemove = { "Type", "CameraId", "PtzId", "UserList", "UserName", "Password", "GroupName", "LockFlag", "LockTime",
+                                      "MultiLoginFlag", "Desc", "PrivilegeList", "Privilege", "Description", "HasDevFlag", "AllDevFlag", "DevList" };
 
             // Descendants walks the whole tree, so a property with one of these names is removed
             // at any nesting depth, not only at the top level. The matches are copied into a list
