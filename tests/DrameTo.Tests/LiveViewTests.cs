@@ -93,6 +93,20 @@ public class LiveViewTests(CameraFixture camera)
     }
 
     [Fact]
+    public async Task APasswordWithTheAllowedSpecialCharactersConnects()
+    {
+        var model = new BeldaVo.BeldaVoModel();
+        Assert.True(model.Connect(CameraFixture.Ip, camera.ControlPort, CameraFixture.User, CameraFixture.Password));
+        var user = new BeldaVo.UserPrivilegeSettings.User("viewer", "Ab1~@#$xyz", "Media user", 0, 0, 0, "", []);
+        Assert.Equal(0, model.AddUser(user));
+        var c = Stream(camera, 1, RTSPPipelineType.H264, user.Password);
+        c.Uname = user.UserName;
+        var client = Play(c);
+        try { Assert.True(await Reaches(client, RTSPClientStates.Connected, 20000)); }
+        finally { Stop(client); model.DeleteUser(user); model.Disconnect(); }
+    }
+
+    [Fact]
     public async Task AWrongPasswordNeverConnects()
     {
         var client = Play(Stream(camera, 1, RTSPPipelineType.H264, "wrong-pass"));

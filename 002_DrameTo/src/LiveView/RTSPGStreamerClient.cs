@@ -75,7 +75,7 @@ namespace DrameTo.LiveView
                 // DestroyPipeline runs.
                 if (pipeline == null)
                 {
-                    string rtspURI = $"rtsp://{user}:{password}@{ip}:{port}/snl/live/1/{streamID}";
+                    string rtspURI = $"rtsp://{Uri.EscapeDataString(user)}:{Uri.EscapeDataString(password)}@{ip}:{port}/snl/live/1/{streamID}";
                     this.windowHandle = windowHandle;
 
                     BuildPipeline(rtspURI);
