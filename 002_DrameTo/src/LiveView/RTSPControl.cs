@@ -25,9 +25,12 @@ namespace DrameTo.LiveView
         {
             // Initializes the stream configuration property
             RtspStreamConfiguration = new RTSPStreamConfiguration();
+        }
 
-
-            // Connecting the Changed event to the OnStreamConfigurationChanged handler
+        static RTSPControl()
+        {
+            // Connecting the Changed event to the OnStreamConfigurationChanged handler, once for
+            // the class: the handler acts on the control whose property changed
             RtspStreamConfigurationProperty.Changed.Subscribe(x =>
                 OnStreamConfigurationChanged(x.Sender, x.NewValue.GetValueOrDefault<RTSPStreamConfiguration>()));
         }
@@ -59,8 +62,8 @@ namespace DrameTo.LiveView
         }
 
         /// <summary>
-        /// Does nothing until CreateNativeControlCore has produced a handle, so a configuration set
-        /// before the control is attached never builds a pipeline.
+        /// Does nothing until CreateNativeControlCore has produced a handle; a configuration set
+        /// before the control is attached is built there, once the handle exists.
         /// </summary>
         public async void BuildPipeline(RTSPStreamConfiguration streamConfiguration)
         {
@@ -115,6 +118,10 @@ namespace DrameTo.LiveView
         protected override IPlatformHandle CreateNativeControlCore(IPlatformHandle parent)
         {
             platformHandle = base.CreateNativeControlCore(parent);
+            // A stream configured before the handle existed starts now (the constructor's empty
+            // configuration names no camera)
+            if (!string.IsNullOrEmpty(RtspStreamConfiguration?.Ip))
+                OnStreamConfigurationChanged(this, RtspStreamConfiguration);
 
             // We must return a valid window handle, otherwise an exception will be thrown
             return platformHandle;
@@ -140,10 +147,9 @@ namespace DrameTo.LiveView
                     return;
                 }
 
-                // Ensure the associated pipeline is not already in use before building it. Every
-                // control subscribes to the class-wide Changed, so this runs once per control for
-                // the same new value: a configuration the client was already built from is skipped,
-                // while a new one (another stream) replaces a playing pipeline.
+                // Ensure the associated pipeline is not already in use before building it: a
+                // configuration the client was already built from is skipped, while a new one
+                // (another stream) replaces a playing pipeline.
                 if (element is RTSPControl o && (o.ClientState == RTSPClientStates.Disconnected || o.builtConfiguration != commandValue))
                 {
                     o.KillCamera();
