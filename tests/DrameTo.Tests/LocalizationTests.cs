@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Resources;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using Avalonia.Headless.XUnit;
 using DrameTo.Localization;
@@ -34,6 +35,27 @@ public class LocalizationTests
             vm.SelectedLanguage = english;
         }
     }
+
+    [AvaloniaFact]
+    public void AViewModelNoLongerUsedIsCollectedWhileALiveOneFollowsTheLanguage()
+    {
+        var dropped = Dropped();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        Assert.False(dropped.IsAlive);
+
+        var kept = new ViewModels.IpFilterRuleWindowViewModel();
+        int refreshed = 0;
+        kept.PropertyChanged += (_, e) => refreshed += e.PropertyName == string.Empty ? 1 : 0;
+        var culture = LocalizationManager.Instance.CurrentCulture;
+        LocalizationManager.Instance.ChangeCulture(CultureInfo.GetCultureInfo(culture.Name == "ja-JP" ? "en-US" : "ja-JP"));
+        LocalizationManager.Instance.ChangeCulture(culture);
+        Assert.NotEqual(0, refreshed);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static WeakReference Dropped() => new(new ViewModels.IpFilterRuleWindowViewModel());
 
     [Fact]
     public void EveryKeyTheCodeAndMarkupUseIsInBothLanguages()

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Utilities;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DrameTo.Views;
@@ -19,12 +20,12 @@ namespace DrameTo.ViewModels;
 public class LocalizedObservableValidator : ObservableValidator
 {
     /// <summary>
-    /// this static event keeps a reference to every viewmodel created, and the constructor never
-    /// unsubscribes
+    /// the subscription to the static localization event is weak, so it does not keep a viewmodel
+    /// alive once nothing else uses it
     /// </summary>
     protected LocalizedObservableValidator()
     {
-        Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+        WeakEventHandlerManager.Subscribe<DrameTo.Localization.LocalizationManager, PropertyChangedEventArgs, LocalizedObservableValidator>(Instance, nameof(Instance.PropertyChanged), LocalizationManagerOnPropertyChanged);
     }
 
     // resolves the MainWindow viewmodel via the app-level WindowManager (falls back to null)

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Utilities;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DrameTo.Localization;
@@ -14,7 +15,8 @@ namespace DrameTo.ViewModels
     {
         protected ViewModelBase()
         {
-            LocalizationManager.Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+            // Weak, so the static localization event does not keep every view model alive.
+            WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, ViewModelBase>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), LocalizationManagerOnPropertyChanged);
         }
 
         /// <summary>
