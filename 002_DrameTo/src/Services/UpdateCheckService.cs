@@ -61,10 +61,9 @@ internal static class UpdateCheckService
                 return;
             }
 
-            // Both versions are compared in the same form only if the remote one is already
-            // major.minor.build: "1.2.3" and 1.2.3 are equal, but a remote "1.2" counts as lower
-            // than the normalized 1.2.0.
-            if (remoteVersion <= currentVersion)
+            // Both versions are compared as major.minor.build: "1.2.3.4" and "1.2" equal the
+            // normalized 1.2.3 and 1.2.0.
+            if (NormalizeVersion(remoteVersion) <= currentVersion)
             {
                 return;
             }
