@@ -118,9 +118,9 @@ namespace DrameTo.LiveView
         protected override IPlatformHandle CreateNativeControlCore(IPlatformHandle parent)
         {
             platformHandle = base.CreateNativeControlCore(parent);
-            // A stream configured before the handle existed starts now (the constructor's empty
-            // configuration names no camera)
-            if (!string.IsNullOrEmpty(RtspStreamConfiguration?.Ip))
+            // A stream configured before the handle existed, and never built, starts now (the
+            // constructor's empty configuration names no camera)
+            if (!string.IsNullOrEmpty(RtspStreamConfiguration?.Ip) && builtConfiguration != RtspStreamConfiguration)
                 OnStreamConfigurationChanged(this, RtspStreamConfiguration);
 
             // We must return a valid window handle, otherwise an exception will be thrown
