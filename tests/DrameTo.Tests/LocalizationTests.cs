@@ -43,7 +43,7 @@ public class LocalizationTests
         GC.Collect();
         GC.WaitForPendingFinalizers();
         GC.Collect();
-        Assert.False(dropped.IsAlive);
+        Assert.DoesNotContain(dropped, w => w.IsAlive);
 
         var kept = new ViewModels.IpFilterRuleWindowViewModel();
         int refreshed = 0;
@@ -55,7 +55,7 @@ public class LocalizationTests
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private static WeakReference Dropped() => new(new ViewModels.IpFilterRuleWindowViewModel());
+    private static WeakReference[] Dropped() => [new(new ViewModels.IpFilterRuleWindowViewModel()), new(new ViewModels.AddUserWindowViewModel())];
 
     [Fact]
     public void EveryKeyTheCodeAndMarkupUseIsInBothLanguages()

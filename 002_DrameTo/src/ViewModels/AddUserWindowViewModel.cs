@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using System.Threading.Tasks;
+using Avalonia.Utilities;
 using Avalonia.Controls;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -90,7 +91,7 @@ namespace DrameTo.ViewModels
         {
             // Language changes must reach this view model so the level labels and privilege texts
             // can be redrawn while the dialog is open.
-            LocalizationManager.Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+            WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, AddUserWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), LocalizationManagerOnPropertyChanged);
         }
 
         /// <summary>

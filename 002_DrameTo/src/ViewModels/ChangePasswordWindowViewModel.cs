@@ -1,3 +1,4 @@
+using Avalonia.Utilities;
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.VisualTree;
@@ -38,7 +39,7 @@ namespace DrameTo.ViewModels
 
         public ChangePasswordWindowViewModel()
         {
-            LocalizationManager.Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+            WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, ChangePasswordWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), LocalizationManagerOnPropertyChanged);
         }
         public event EventHandler? OnRequestClose;
 

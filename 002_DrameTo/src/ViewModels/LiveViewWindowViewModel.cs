@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using Avalonia.Utilities;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
@@ -234,7 +235,7 @@ namespace DrameTo.ViewModels
         // subscribe so bindings refresh when the user switches language
         private void InitializeLocalization()
         {
-            LocalizationManager.Instance.PropertyChanged += OnLocalizationChanged;
+            WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, LiveViewWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), OnLocalizationChanged);
         }
 
         private void OnLocalizationChanged(object? sender, PropertyChangedEventArgs e)

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using Avalonia.Utilities;
 using Avalonia.Controls;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.Collections;
@@ -50,13 +51,13 @@ public partial class ModifyUserWindowViewModel : ViewModelBase
 
     public ModifyUserWindowViewModel()
     {
-        LocalizationManager.Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+        WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, ModifyUserWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), LocalizationManagerOnPropertyChanged);
     }
 
     public ModifyUserWindowViewModel(List<User> userList, string username)
     {
         UserList = new ObservableCollection<User>(userList);
-        LocalizationManager.Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+        WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, ModifyUserWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), LocalizationManagerOnPropertyChanged);
 
         if (username != null)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Threading.Tasks;
+using Avalonia.Utilities;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Platform.Storage;
@@ -48,7 +49,7 @@ namespace DrameTo.ViewModels
         #region Constructor
         public SettingsManagementWindowViewModel()
         {
-            LocalizationManager.Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+            WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, SettingsManagementWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), LocalizationManagerOnPropertyChanged);
         }
         #endregion
 
