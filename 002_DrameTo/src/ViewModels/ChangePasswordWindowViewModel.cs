@@ -1,6 +1,6 @@
-using Avalonia.Utilities;
 using Avalonia.Controls;
 using Avalonia.Media;
+using Avalonia.Utilities;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

@@ -7,10 +7,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using Avalonia.Utilities;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
+using Avalonia.Utilities;
 using DrameTo.Helpers;
 using DrameTo.Localization;
 
