@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Media;
+using Avalonia.Utilities;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -38,7 +39,7 @@ namespace DrameTo.ViewModels
 
         public ChangePasswordWindowViewModel()
         {
-            LocalizationManager.Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+            WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, ChangePasswordWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), LocalizationManagerOnPropertyChanged);
         }
         public event EventHandler? OnRequestClose;
 

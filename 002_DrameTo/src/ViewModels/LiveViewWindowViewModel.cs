@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
+using Avalonia.Utilities;
 using DrameTo.Helpers;
 using DrameTo.Localization;
 
@@ -234,7 +235,7 @@ namespace DrameTo.ViewModels
         // subscribe so bindings refresh when the user switches language
         private void InitializeLocalization()
         {
-            LocalizationManager.Instance.PropertyChanged += OnLocalizationChanged;
+            WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, LiveViewWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), OnLocalizationChanged);
         }
 
         private void OnLocalizationChanged(object? sender, PropertyChangedEventArgs e)

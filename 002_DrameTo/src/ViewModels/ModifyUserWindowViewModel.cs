@@ -6,6 +6,7 @@ using System.Linq;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Utilities;
 using Avalonia.VisualTree;
 using CommunityToolkit.Mvvm.Collections;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -51,13 +52,13 @@ public partial class ModifyUserWindowViewModel : ViewModelBase
 
     public ModifyUserWindowViewModel()
     {
-        LocalizationManager.Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+        WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, ModifyUserWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), LocalizationManagerOnPropertyChanged);
     }
 
     public ModifyUserWindowViewModel(List<User> userList, string username)
     {
         UserList = new ObservableCollection<User>(userList);
-        LocalizationManager.Instance.PropertyChanged += LocalizationManagerOnPropertyChanged;
+        WeakEventHandlerManager.Subscribe<LocalizationManager, PropertyChangedEventArgs, ModifyUserWindowViewModel>(LocalizationManager.Instance, nameof(LocalizationManager.PropertyChanged), LocalizationManagerOnPropertyChanged);
 
         if (username != null)
         {
